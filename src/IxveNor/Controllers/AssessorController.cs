@@ -1,0 +1,302 @@
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc;
+using IxveNor.Classes;
+using IxveNor.DB;
+using IxveNor.Helper;
+using System;
+using System.IO;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using IxveNor.Models;
+using Microsoft.AspNetCore.Http;
+
+namespace IxveNor.Controllers
+{
+    [Authorize]
+    public class AssessorController : Controller
+    {
+        private readonly MembersDB _membersDB;
+        private readonly CompanyDB _companyDB;
+        private readonly MemberPersonDB _personDB;
+
+        public AssessorController(MembersDB membersDB, CompanyDB companyDB, MemberPersonDB personDB)
+        {
+            _membersDB = membersDB;
+            _companyDB = companyDB;
+            _personDB = personDB;
+        }
+
+        public IActionResult Index(string firstName, string lastName, DateTime? dob, string assessorNo)
+        {
+            var model = new AssessorViewModel
+            {
+                SearchFirstName = firstName,
+                SearchLastName = lastName,
+                SearchDOB = dob,
+                SearchAssessorNo = assessorNo
+            };
+
+            if (!string.IsNullOrEmpty(firstName) || !string.IsNullOrEmpty(lastName) || dob.HasValue || !string.IsNullOrEmpty(assessorNo))
+            {
+                model.Results = _membersDB.SearchAssessors(firstName, lastName, dob, assessorNo);
+            }
+
+            return View(model);
+        }
+
+        [HttpGet]
+        public IActionResult Create(int? personId)
+        {
+            ViewBag.Companies = _companyDB.GetAllCompanies();
+            var model = new Assessor();
+
+            if (personId.HasValue)
+            {
+                var person = _personDB.GetPersonByID(personId.Value);
+                if (person != null)
+                {
+                    model.PersonId = person.PersonId;
+                    model.Person = person;
+                    model.Email = person.Email;
+                    model.Telephone = person.Telephone;
+                    model.MemberAddess = person.Address;
+                }
+            }
+
+            // Initialize default strands
+            var hardcodedStrands = new[] { "Commercial", "DEC", "SAP", "Air Conditioning" };
+            foreach (var s in hardcodedStrands)
+            {
+                model.Strands.Add(new Strand 
+                { 
+                    StrandType = s, 
+                    IsSelected = false,
+                    JoinedDate = DateTime.Today,
+                    RenewalDate = DateTime.Today.AddYears(1)
+                });
+            }
+
+            return View(model);
+        }
+
+        [HttpPost]
+        public async Task<IActionResult> Create(Assessor assessor, List<IFormFile> AllFiles, bool HasAgreement, bool HasPhoto, bool HasInsurance, bool HasCodeConduct, bool HasCRB, bool HasQualification, bool HasPassport)
+        {
+            if (string.IsNullOrEmpty(assessor.UserName) || string.IsNullOrEmpty(assessor.Password))
+            {
+                ModelState.AddModelError("", "Username and Password are required.");
+                ViewBag.Companies = _companyDB.GetAllCompanies();
+                return View(assessor);
+            }
+
+            if (_membersDB.CheckAssessorUserName(assessor.UserName, 0))
+            {
+                ModelState.AddModelError("UserName", "Username already exists.");
+                ViewBag.Companies = _companyDB.GetAllCompanies();
+                return View(assessor);
+            }
+
+            // Create or Update Person
+            if (assessor.Person == null) assessor.Person = new Person();
+            assessor.Person.Email = assessor.Email;
+            assessor.Person.Telephone = assessor.Telephone;
+            if (assessor.MemberAddess != null)
+            {
+                assessor.Person.Address = assessor.MemberAddess;
+            }
+            
+            if (assessor.PersonId > 0)
+            {
+                assessor.Person.PersonId = assessor.PersonId;
+                _personDB.EditPerson(assessor.Person);
+            }
+            else
+            {
+                if (!_personDB.AddPerson(assessor.Person))
+                {
+                    ModelState.AddModelError("", "Failed to create person record.");
+                    ViewBag.Companies = _companyDB.GetAllCompanies();
+                    return View(assessor);
+                }
+                assessor.PersonId = assessor.Person.PersonId;
+            }
+
+            // Set Documents info (manual toggle)
+            assessor.Password = IxveNor.Helper.Secure.Encrypt(assessor.Password, "PASS_PHRASE_PLACEHOLDER", "SALT_VALUE_PLACEHOLDER", "SHA1", 5, "INIT_VECTOR_16CH", 256);
+            assessor.Documents = new AssessorDocuments
+            {
+                AgreementForm = HasAgreement,
+                Photo = HasPhoto,
+                InsurancePolicy = HasInsurance,
+                CodeOfConduct = HasCodeConduct,
+                CRB = HasCRB,
+                Qualification = HasQualification,
+                Passport_DrivingLicense = HasPassport
+            };
+
+            if (_membersDB.AddAssessor(assessor))
+            {
+                if (assessor.AssessorId > 0)
+                {
+                    string uploadPath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "documents", assessor.AssessorId.ToString());
+                    if (!Directory.Exists(uploadPath))
+                        Directory.CreateDirectory(uploadPath);
+
+                    // Files uploaded via AllFiles
+                    if (AllFiles != null && AllFiles.Count > 0)
+                    {
+                        foreach (var f in AllFiles)
+                        {
+                            if (f.Length > 0)
+                            {
+                                string filePath = Path.Combine(uploadPath, Path.GetFileName(f.FileName));
+                                using (var stream = new FileStream(filePath, FileMode.Create))
+                                {
+                                    await f.CopyToAsync(stream);
+                                }
+                            }
+                        }
+                    }
+
+                    // Notes
+                    if (assessor.NotesList != null && assessor.NotesList.Count > 0)
+                    {
+                        foreach (var note in assessor.NotesList)
+                        {
+                            if (!string.IsNullOrEmpty(note.Title) && !string.IsNullOrEmpty(note.Details))
+                            {
+                                _membersDB.AddNote(assessor.AssessorId, note.Title, note.Details);
+                            }
+                        }
+                    }
+                }
+
+                return RedirectToAction("Index");
+            }
+
+            ModelState.AddModelError("", "Failed to create member record.");
+            ViewBag.Companies = _companyDB.GetAllCompanies();
+            return View(assessor);
+        }
+        [HttpGet]
+        public IActionResult Edit(int id)
+        {
+            var assessor = _membersDB.GetAssessorByID(id) ?? _membersDB.GetAssessorByPersonID(id);
+            if (assessor == null)
+            {
+                var person = _personDB.GetPersonByID(id);
+                if (person != null)
+                {
+                    return RedirectToAction("Create", new { personId = id });
+                }
+                return NotFound();
+            }
+            
+            if (!string.IsNullOrEmpty(assessor.Password))
+            {
+                try {
+                    assessor.Password = IxveNor.Helper.Secure.Decrypt(assessor.Password, "PASS_PHRASE_PLACEHOLDER", "SALT_VALUE_PLACEHOLDER", "SHA1", 5, "INIT_VECTOR_16CH", 256);
+                } catch {}
+            }
+            ViewBag.Companies = _companyDB.GetAllCompanies();
+            
+            // Load linked Person record if exists
+            assessor.Person = _personDB.GetPersonByID(assessor.PersonId);
+            if (assessor.Person == null) assessor.Person = new Person();
+
+            return View(assessor);
+        }
+
+        [HttpPost]
+        public async Task<IActionResult> Edit(Assessor assessor, string NewPassword, List<IFormFile> AllFiles, bool HasAgreement, bool HasPhoto, bool HasInsurance, bool HasCodeConduct, bool HasCRB, bool HasQualification, bool HasPassport)
+        {
+            if (!string.IsNullOrEmpty(NewPassword))
+            {
+                assessor.Password = Secure.Encrypt(NewPassword, "PASS_PHRASE_PLACEHOLDER", "SALT_VALUE_PLACEHOLDER", "SHA1", 5, "INIT_VECTOR_16CH", 256);
+            }
+            else
+            {
+                var existing = _membersDB.GetAssessorByID(assessor.AssessorId);
+                assessor.Password = existing.Password;
+            }
+
+            // Set Documents info (manual toggle)
+            if (assessor.Documents == null) assessor.Documents = new AssessorDocuments();
+            assessor.Documents.AgreementForm = HasAgreement;
+            assessor.Documents.Photo = HasPhoto;
+            assessor.Documents.InsurancePolicy = HasInsurance;
+            assessor.Documents.CodeOfConduct = HasCodeConduct;
+            assessor.Documents.CRB = HasCRB;
+            assessor.Documents.Qualification = HasQualification;
+            assessor.Documents.Passport_DrivingLicense = HasPassport;
+
+            // Save uploaded documents
+            string uploadDir = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "documents", assessor.AssessorId.ToString());
+            if (!Directory.Exists(uploadDir))
+                Directory.CreateDirectory(uploadDir);
+
+            if (AllFiles != null && AllFiles.Count > 0)
+            {
+                foreach (var f in AllFiles)
+                {
+                    if (f.Length > 0)
+                    {
+                        string filePath = Path.Combine(uploadDir, Path.GetFileName(f.FileName));
+                        using (var stream = new FileStream(filePath, FileMode.Create))
+                        {
+                            await f.CopyToAsync(stream);
+                        }
+                    }
+                }
+            }
+
+            if (_membersDB.EditAssessor(assessor))
+            {
+                // Also update the Person record if exists
+                if (assessor.Person != null)
+                {
+                    assessor.Person.PersonId = assessor.PersonId;
+                    assessor.Person.Email = assessor.Email;
+                    assessor.Person.Telephone = assessor.Telephone;
+                    if (assessor.MemberAddess != null) assessor.Person.Address = assessor.MemberAddess;
+                    _personDB.EditPerson(assessor.Person);
+                }
+                return RedirectToAction("Index");
+            }
+
+            ViewBag.Companies = _companyDB.GetAllCompanies();
+            return View(assessor);
+        }
+
+        private async Task<string> SaveFile(IFormFile file, string dir, string prefix)
+        {
+            if (file == null || file.Length == 0) return null;
+            var ext = Path.GetExtension(file.FileName);
+            var filename = $"{prefix}_{DateTime.Now.Ticks}{ext}";
+            var filePath = Path.Combine(dir, filename);
+            using (var stream = new FileStream(filePath, FileMode.Create))
+            {
+                await file.CopyToAsync(stream);
+            }
+            return filename;
+        }
+
+        [HttpPost]
+        public IActionResult AddNote(int assessorId, string title, string details)
+        {
+            if (assessorId > 0 && !string.IsNullOrEmpty(title) && !string.IsNullOrEmpty(details))
+            {
+                _membersDB.AddNote(assessorId, title, details);
+                return Json(new { success = true });
+            }
+            return Json(new { success = false, error = "Invalid data" });
+        }
+
+        [HttpGet]
+        public IActionResult CheckUsername(string username, int excludeId = 0)
+        {
+            bool exists = _membersDB.CheckAssessorUserName(username, excludeId);
+            return Json(new { exists = exists });
+        }
+    }
+}

@@ -1,0 +1,317 @@
+using LorreLin.Register;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Text;
+using Newtonsoft.Json;
+using Microsoft.Extensions.Configuration;
+using IxveNor.DB;
+using static LorreLin.Register.Globals;
+/// <summary>
+/// Calls the register's API for assessor lookups, updates, status searches and cancellations; each
+/// call fetches its own access token.
+/// </summary>
+public class RegisterFunctions
+{
+    public bool TokenCreated;
+    public DateTime TimeTokenCreated;
+    public EPBToken ResultReg;
+    private readonly IConfiguration _configuration;
+    Globals Details = new Globals();
+    EPBAuuthentication Authen = new EPBAuuthentication("YOUR_CLIENT_ID", "YOUR_CLIENT_SECRET");
+
+    public RegisterFunctions(IConfiguration configuration)
+    {
+        _configuration = configuration;
+    }
+
+    /// <summary>
+    /// Returns the raw list JSON on success, or the exception message on a web error, so callers
+    /// cannot tell the two apart by type.
+    /// </summary>
+    public string AssessorList()
+    {
+        string JSONData = "";
+        RegisterFunctions.JSONResult Result = new RegisterFunctions.JSONResult();
+        EPBToken CurrentToken = Authen.GetAccessToken();
+        string Text = "";
+
+        HttpWebRequest AccreditationListRequest = WebRequest.Create(Details.AssessorListURL) as HttpWebRequest;
+        AccreditationListRequest.Method = "GET";
+        AccreditationListRequest.Headers.Add(HttpRequestHeader.Authorization, CurrentToken.token_type + " " + CurrentToken.access_token);
+        AccreditationListRequest.ContentLength = 0;
+
+        string output = "";
+        try
+        {
+            using (var response = AccreditationListRequest.GetResponse() as HttpWebResponse)
+            {
+                using var reader = new StreamReader(response.GetResponseStream());
+                Result.ResultData = reader.ReadToEnd();
+            }
+            // Parsing here makes a non-JSON body throw before output is set; a JsonReaderException
+            // is not caught by the WebException handler.
+            Newtonsoft.Json.Linq.JObject Assessors = Newtonsoft.Json.Linq.JObject.Parse((Result.ResultData));
+            output = Result.ResultData;
+
+           
+
+
+        }
+        catch (System.Net.WebException ex)
+        {
+            output = ex.Message;
+        }
+
+        return output;
+
+    }
+
+    /// <summary>
+    /// Returns null when the request fails, because ResultData is only set on success.
+    /// </summary>
+    public string AssessorSearch(string AssessorNo)
+    {
+
+        RegisterFunctions.JSONResult Result = new RegisterFunctions.JSONResult();
+        EPBToken CurrentToken = Authen.GetAccessToken();
+
+        string url = Details.AssessorManageURL;
+        // The assessor number is escaped and appended to the manage URL; null becomes an empty
+        // segment.
+        WebRequest request = WebRequest.Create(url + Uri.EscapeDataString(AssessorNo ?? ""));
+        request.Method = "GET";
+        request.Headers.Add(HttpRequestHeader.Authorization, CurrentToken.token_type + " " + CurrentToken.access_token);
+        request.ContentLength = 0;
+
+        string output = "";
+
+        try
+        {
+            using (var response = request.GetResponse() as HttpWebResponse)
+            {
+                using var reader = new StreamReader(response.GetResponseStream());
+                Result.ResultData = reader.ReadToEnd();
+            }
+        }
+        catch (System.Net.WebException e)
+        {
+
+        }
+        return Result.ResultData;
+    }
+
+    public class JSONResult
+    {
+        public string ResultData { get; set; }
+    }
+
+    /// <summary>
+    /// Sends the serialized assessor as a PUT body. The returned string is always empty; the
+    /// response or error text only goes to Result.ResultData.
+    /// </summary>
+    public string ManageAssessor(EPBAssessor AssessorDetails, string AssessorNo)
+    {
+        EPBToken CurrentToken = Authen.GetAccessToken();
+        string output = "";
+        RegisterFunctions.JSONResult Result = new RegisterFunctions.JSONResult();
+
+        string JSONData2 = Newtonsoft.Json.JsonConvert.SerializeObject(AssessorDetails);
+
+        WebRequest Lodge = WebRequest.Create(Details.AssessorManageURL + Uri.EscapeDataString(AssessorNo ?? ""));
+        Lodge.Method = "PUT";
+        byte[] WriteData = Encoding.UTF8.GetBytes(JSONData2);
+
+        Lodge.Headers.Add("Authorization", CurrentToken.token_type + " " + CurrentToken.access_token);
+
+        // ContentLength must match the UTF-8 byte count written next, or the request is rejected
+        // when the stream closes.
+        Lodge.ContentLength = WriteData.Length;
+        // The body is written before the try, so a failure opening the request stream escapes to
+        // the caller.
+        Stream data = Lodge.GetRequestStream();
+        data.Write(WriteData, 0, WriteData.Length);
+        data.Close();
+        try
+        {
+            WebResponse response = Lodge.GetResponse();
+
+            Stream ResponseStream = response.GetResponseStream();
+
+            StreamReader reader = new StreamReader(ResponseStream);
+
+            Result.ResultData = reader.ReadToEnd();
+            response.Close();
+
+        }
+        catch (WebException Ex)
+        {
+            Result.ResultData = Ex.Message;
+        }
+
+        return output;
+
+    }
+
+
+
+    /// <summary>
+    /// Marks an assessment as cancelled on the register and, only on a 200 or 201 reply, records
+    /// the cancellation locally for LodgementID. Returns "Successful", the register's response
+    /// body, or an exception message.
+    /// </summary>
+    public string Cancel(string RRN, int LodgementID)
+    {
+        string URL = "https://api.epb.digital.communities.gov.uk/api/assessments/" + Uri.EscapeDataString(RRN ?? "") + "/status" ;
+        EPBToken CurrentToken = Authen.GetAccessToken();
+        string output = "";
+     
+
+
+
+        // Fixed ASCII body, so its character count equals its byte count for ContentLength.
+        string JSONResult = "{ \"status\" : \"CANCELLED\" }";
+
+      
+        // Changes a process-wide setting that affects every later request, not just this one.
+        System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.SystemDefault;
+
+        try
+        {           
+            var httpWebRequest = (HttpWebRequest)WebRequest.Create(URL);
+            httpWebRequest.Method = "POST";
+
+
+            httpWebRequest.Headers.Add("Authorization", CurrentToken.token_type + " " + CurrentToken.access_token);
+            httpWebRequest.ContentType = "application/json";
+            httpWebRequest.ContentLength =   JSONResult.Length;
+            using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
+            {
+                streamWriter.Write(JSONResult);
+                streamWriter.Flush();
+                streamWriter.Close();
+            }
+
+            try
+            {
+                var httpResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+
+                // The non-short-circuit | is harmless here, since both sides are plain
+                // comparisons.
+                if ((httpResponse.StatusCode == System.Net.HttpStatusCode.Created) | (httpResponse.StatusCode == System.Net.HttpStatusCode.OK))
+                {
+                    using (var streamReader = new StreamReader(httpResponse.GetResponseStream()))
+                    {
+                        output = streamReader.ReadToEnd();
+                    }
+
+                    // The local record is only updated after the register confirms; if this call
+                    // throws, the general catch returns its message even though the remote cancel
+                    // succeeded.
+                    MembersDB MembersDB = new MembersDB(_configuration);
+                      MembersDB.UpdateLodgementStatus(LodgementID);
+
+                    output = "Successful";
+                }
+                else
+                {
+                    using (var streamReader = new StreamReader(httpResponse.GetResponseStream()))
+
+                    {
+                        output = streamReader.ReadToEnd();
+                        streamReader.Close();
+                    }
+                }
+                httpResponse.Close();
+            }
+            catch (System.Net.WebException ex)
+            {
+                if (ex.Response == null)
+                {
+                    output = ex.Message;
+                }
+                else
+                {
+                    // Error statuses arrive as WebException; the register's error body is returned
+                    // in place of the generic message.
+                    using (var streamReader = new StreamReader(ex.Response.GetResponseStream()))
+                    {
+                        string err = streamReader.ReadToEnd();
+                        streamReader.Close();
+                        output = err;
+                    }
+                }
+            }
+            catch (System.Exception ex)
+            {
+                output = ex.Message;
+            }
+        }
+        catch (System.Net.WebException ex)
+        {
+            output = ex.Message;
+        }
+        return output;
+
+    }
+
+
+
+    /// <summary>
+    /// Searches the register by name and date of birth. Returns an empty list on a web error.
+    /// </summary>
+    public List<ManageSchemeAssessorClass> ManageAssessorStatus(string FirstName, string LastName, string DateOfBirth)
+    {
+        EPBToken CurrentToken = Authen.GetAccessToken();
+
+        List<ManageSchemeAssessorClass> Result = new List<ManageSchemeAssessorClass>();
+
+
+        string URL = "https://api.epb.digital.communities.gov.uk/api/assessors";
+
+
+
+        string JSONResult = "";
+
+
+
+        // Each query value is escaped separately; null values become empty parameters.
+        URL = URL + "?firstName=" + Uri.EscapeDataString(FirstName ?? "") + "&lastName=" + Uri.EscapeDataString(LastName ?? "") + "&dateOfBirth=" + Uri.EscapeDataString(DateOfBirth ?? "");
+        string output = "";
+
+        HttpWebRequest httpWebRequest = WebRequest.Create(URL) as HttpWebRequest;
+        httpWebRequest.Method = "GET";
+        httpWebRequest.Headers.Add(HttpRequestHeader.Authorization, CurrentToken.token_type + " " + CurrentToken.access_token);
+        httpWebRequest.ContentLength = 0;
+
+        
+
+
+        try
+        {
+            using (var response = httpWebRequest.GetResponse() as HttpWebResponse)
+            {
+                using var reader = new StreamReader(response.GetResponseStream());
+                output = reader.ReadToEnd();
+            }
+
+            Data ManageDetails = Newtonsoft.Json.JsonConvert.DeserializeObject<Data>(output);
+            // Each result's date of birth is replaced with the searched value. Convert.ToDateTime
+            // follows the current culture and throws FormatException, which the WebException catch
+            // does not handle.
+            for (int i = 0; i <= ManageDetails.data.Count - 1; i++)
+            {
+                ManageDetails.data[i].dateOfBirth = Convert.ToDateTime(DateOfBirth);
+            };
+
+            Result.AddRange(ManageDetails.data);
+        }
+        catch (System.Net.WebException ex)
+        {
+
+        }
+
+        return Result;
+    }
+}
