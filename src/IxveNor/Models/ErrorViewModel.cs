@@ -1,0 +1,7 @@
+namespace IxveNor.Models
+{
+    public class ErrorViewModel
+    {
+        public string RequestId { get; set; }
+    }
+}
