@@ -1452,14 +1452,14 @@ namespace IxveNor.DB
                         {
                             MySqlCommand c = new MySqlCommand(sqlStrand, conn, trans);
                             c.Parameters.AddWithValue("@AID", assessorId);
-                            c.Parameters.AddWithValue("@Type", "Commercial");
+                            c.Parameters.AddWithValue("@Type", "Com");
                             c.ExecuteNonQuery();
                         }
                         if (airCon)
                         {
                             MySqlCommand c = new MySqlCommand(sqlStrand, conn, trans);
                             c.Parameters.AddWithValue("@AID", assessorId);
-                            c.Parameters.AddWithValue("@Type", "Air Conditioning");
+                            c.Parameters.AddWithValue("@Type", "AirCon");
                             c.ExecuteNonQuery();
                         }
 
