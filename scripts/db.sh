@@ -5,6 +5,7 @@ DB_PORT="${DB_PORT:-3307}"
 DB_DIR="$ROOT/.db"
 DB_SOCK="$DB_DIR/mysqld.sock"
 DB_STARTED=""
+STUB_PORT="${STUB_PORT:-5100}"
 STUB_PID=""
 
 db_sql() { mariadb --no-defaults --socket="$DB_SOCK" -uroot "$@"; }
@@ -36,6 +37,19 @@ db_load() {
 }
 
 connection_string() { echo "Server=127.0.0.1;Port=$DB_PORT;Database=$1;Uid=zalrevio;Pwd=zalrevio;SslMode=Disabled;"; }
+
+# Builds and starts the register stand-in (stubs/RegisterStub) on 127.0.0.1:$STUB_PORT, waits
+# until it answers, and points the program's Register:BaseURL setting at it.
+stub_start() {
+    dotnet build "$ROOT/stubs/RegisterStub" >"$DB_DIR/stub-build.log" 2>&1 || { cat "$DB_DIR/stub-build.log"; return 1; }
+    dotnet "$ROOT/stubs/RegisterStub/bin/Debug/net10.0/RegisterStub.dll" --urls "http://127.0.0.1:$STUB_PORT" >"$DB_DIR/stub.log" 2>&1 &
+    STUB_PID=$!
+    for _ in $(seq 1 30); do
+        curl -s -o /dev/null "http://127.0.0.1:$STUB_PORT/" && break
+        sleep 1
+    done
+    export Register__BaseURL="http://127.0.0.1:$STUB_PORT/"
+}
 
 stop_started() {
     [ -n "$STUB_PID" ] && kill "$STUB_PID" 2>/dev/null

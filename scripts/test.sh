@@ -1,10 +1,12 @@
 #!/usr/bin/env bash
 # Build and test: starts the private MariaDB unless it runs, loads the schema into a fresh test
-# database, runs dotnet test, stops what it started. Last line: "N passed, N failed".
+# database, starts the register stand-in, runs dotnet test, stops what it started. Last line:
+# "N passed, N failed".
 set -u
 source "$(dirname "$0")/db.sh"
 trap stop_started EXIT
 db_start || exit 1
+stub_start || exit 1
 db_sql -e "DROP DATABASE IF EXISTS zalrevio_test"
 db_load zalrevio_test
 export ConnectionStrings__ZalrevioLive="$(connection_string zalrevio_test)"

@@ -9,6 +9,7 @@ internal class Program
     private static void Main(string[] args)
     {
         var builder = WebApplication.CreateBuilder(args);
+        LorreLin.Register.Globals.BaseURL = builder.Configuration["Register:BaseURL"] ?? LorreLin.Register.Globals.BaseURL;
         builder.Services.AddControllersWithViews();
         // Data access classes are transient, so each injection gets a fresh instance.
         builder.Services.AddTransient<EmployeesDB>();

@@ -163,7 +163,7 @@ public class RegisterFunctions
     /// </summary>
     public string Cancel(string RRN, int LodgementID)
     {
-        string URL = "https://api.epb.digital.communities.gov.uk/api/assessments/" + Uri.EscapeDataString(RRN ?? "") + "/status" ;
+        string URL = Details.DefaultURL + "api/assessments/" + Uri.EscapeDataString(RRN ?? "") + "/status" ;
         EPBToken CurrentToken = Authen.GetAccessToken();
         string output = "";
      
@@ -268,7 +268,7 @@ public class RegisterFunctions
         List<ManageSchemeAssessorClass> Result = new List<ManageSchemeAssessorClass>();
 
 
-        string URL = "https://api.epb.digital.communities.gov.uk/api/assessors";
+        string URL = Details.DefaultURL + "api/assessors";
 
 
 

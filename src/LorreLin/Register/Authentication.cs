@@ -146,15 +146,17 @@ namespace LorreLin.Register
     /// </summary>
     public class Globals
     {
+        // Set from the Register:BaseURL setting at start; every address below is built from it.
+        public static string BaseURL { get; set; } = "https://api.epb.digital.communities.gov.uk/";
         public string ClientID { get; set; } = "YOUR_CLIENT_ID";
         public string ClientSecret { get; set; } = "YOUR_CLIENT_SECRET";
         public int StromaID { get; set; } = 5;
-        public string TokenURL { get; set; } = "https://api.epb.digital.communities.gov.uk/auth/oauth/token";
-        public string AssessorListURL { get; set; } = "https://api.epb.digital.communities.gov.uk/api/schemes/18/assessors";
-        public string SchemesURL { get; set; } = "https://api.epb.digital.communities.gov.uk/api/schemes";
-        public string DefaultURL { get; set; } = "https://api.epb.digital.communities.gov.uk/";
-        public string AssessorSearchURL { get; set; } = "https://api.epb.digital.communities.gov.uk/api/schemes/18/assessors/";
-        public string AssessorManageURL { get; set; } = "https://api.epb.digital.communities.gov.uk/api/schemes/18/assessors/";
-        public string AssessorManageStatusURL { get; set; } = "https://api.epb.digital.communities.gov.uk/assessors/";
+        public string TokenURL { get; set; } = BaseURL + "auth/oauth/token";
+        public string AssessorListURL { get; set; } = BaseURL + "api/schemes/18/assessors";
+        public string SchemesURL { get; set; } = BaseURL + "api/schemes";
+        public string DefaultURL { get; set; } = BaseURL;
+        public string AssessorSearchURL { get; set; } = BaseURL + "api/schemes/18/assessors/";
+        public string AssessorManageURL { get; set; } = BaseURL + "api/schemes/18/assessors/";
+        public string AssessorManageStatusURL { get; set; } = BaseURL + "assessors/";
     }
 }

@@ -1,0 +1,121 @@
+using IxveNor.Classes;
+using LorreLin.Register;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace IxveNor.Tests;
+
+/// <summary>
+/// Against the register stand-in that scripts/test.sh starts and names in Register__BaseURL, which
+/// the program's Main puts into Globals.BaseURL.
+/// </summary>
+[Collection("app")]
+public class RegisterTests(TestApp app)
+{
+    private IConfiguration Config => app.Services.GetRequiredService<IConfiguration>();
+
+    /// <summary>
+    /// Sends an assessor born 1980-03-07, with a blank own postcode, of a company at AB1 2CD, as
+    /// the assessor screens would: SAP Registered, or only NOS4.
+    /// </summary>
+    private Assessor Send(bool sap = true)
+    {
+        var member = new Assessor { AssessorNo = TestApp.Unique("REG"), Email = "reg@example.com", Telephone = "0100 000" };
+        member.Person.FirstName = TestApp.Unique("Ann");
+        member.Person.LastName = TestApp.Unique("Lee");
+        member.Person.DateOfBirth = new DateTime(1980, 3, 7);
+        member.AssessorQualifications.SAP = sap;
+        member.AssessorQualifications.NOS4 = !sap;
+        member.AssessorStatus.statusSAP = "Registered";
+        member.AssessorStatus.statusLevel3 = "Registered";
+        var company = new Company { Name = "Register Ltd", RegNo = "RL1" };
+        company.MainAddress.Postcode = "AB1 2CD";
+        new EnglandRegister(Config).NewMemberOnEnglandRegister(member, company);
+        return member;
+    }
+
+    [Fact]
+    public void NewMemberSendsSapAssessorsWithTheCompanyPostcodeAndNotNos4Only()
+    {
+        var sap = Send();
+        var nos4 = Send(sap: false);
+
+        var register = new RegisterFunctions(Config);
+        var sent = JObject.Parse(register.AssessorSearch(sap.AssessorNo))["data"];
+        Assert.Equal(sap.Person.LastName, (string)sent["lastName"]);
+        Assert.Equal("AB1 2CD", (string)sent["searchResultsComparisonPostcode"]);
+        Assert.Equal("ACTIVE", (string)sent["qualifications"]["domesticSap"]);
+        Assert.Null(register.AssessorSearch(nos4.AssessorNo));
+    }
+
+    [Fact]
+    public async Task SingleShowsTheAssessorsNamesAndQualifications()
+    {
+        var member = Send();
+
+        var client = await app.SignedInClient();
+        string page = await client.PostForm("/Register/SearchSingle", ("assessorNo", member.AssessorNo)).Text();
+
+        Assert.Contains($"<td>{member.Person.FirstName}</td>", page);
+        Assert.Contains($"<td>{member.Person.LastName}</td>", page);
+        Assert.Contains("<th>domesticSap</th><td>ACTIVE</td>", page);
+    }
+
+    [Theory]
+    [InlineData("NOSUCH")]
+    [InlineData("")]
+    public async Task SingleWithAnUnknownOrEmptyNumberShowsNoResult(string assessorNo)
+    {
+        var client = await app.SignedInClient();
+        string page = await client.PostForm("/Register/SearchSingle", ("assessorNo", assessorNo)).Text();
+
+        Assert.Contains("name=\"assessorNo\"", page);
+        Assert.DoesNotContain("id=\"single-result\"", page);
+        Assert.DoesNotContain("class=\"error\"", page);
+    }
+
+    [Fact]
+    public async Task AllListsTheSentAssessor()
+    {
+        var member = Send();
+
+        var client = await app.SignedInClient();
+        string page = await client.PostForm("/Register/SearchAll").Text();
+
+        Assert.Contains($"<td>{member.AssessorNo}</td><td>{member.Person.FirstName}</td>", page);
+    }
+
+    [Fact]
+    public async Task StatusFindsTheAssessorWithItsScheme()
+    {
+        var member = Send();
+
+        var client = await app.SignedInClient();
+        string page = await client.PostForm("/Register/CheckStatus", ("firstName", member.Person.FirstName),
+            ("lastName", member.Person.LastName), ("dob", "1980-03-07")).Text();
+
+        Assert.Contains($"<td>{member.AssessorNo}</td><td>{member.Person.FirstName}</td>", page);
+        Assert.Contains("<td>Scheme 18</td><td>reg@example.com</td>", page);
+    }
+
+    [Fact]
+    public async Task StatusWithoutADateOfBirthAsksForIt()
+    {
+        var client = await app.SignedInClient();
+        string page = await client.PostForm("/Register/CheckStatus", ("firstName", "Ann"), ("lastName", "Lee"), ("dob", "")).Text();
+
+        Assert.Contains("<p class=\"error\">Please provide First Name, Last Name, and Date of Birth.</p>", page);
+    }
+
+    [Fact]
+    public void CancelCancelsOnTheRegisterAndSetsTheLodgementTo99()
+    {
+        string rrn = TestApp.Unique("RRN");
+        int id = Convert.ToInt32(TestApp.Scalar("INSERT INTO lodgements (RRN, LodgementStatus) VALUES (@RRN, 1); SELECT LAST_INSERT_ID();", ("@RRN", rrn)));
+
+        Assert.Equal("Successful", new RegisterFunctions(Config).Cancel(rrn, id));
+        Assert.Equal(99, TestApp.Count("SELECT LodgementStatus FROM lodgements WHERE LodgementID = @Id", ("@Id", id)));
+    }
+}
