@@ -64,6 +64,7 @@ public class AssessorTests(TestApp app)
     {
         var client = await app.SignedInClient();
         var (personId, lastName) = NewPerson();
+        Assert.Contains($"href=\"/Assessor/Create?personId={personId}\"", await client.GetAsync("/Assessor?lastName=" + lastName).Text());
         var toCreate = await client.GetAsync($"/Assessor/Edit/{personId}");
         Assert.Equal($"/Assessor/Create?personId={personId}", toCreate.Headers.Location?.OriginalString);
 

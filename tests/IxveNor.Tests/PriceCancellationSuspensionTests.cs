@@ -88,6 +88,7 @@ public class PriceCancellationSuspensionTests(TestApp app)
         Assert.Contains("Assessor suspended successfully and records updated.", await client.GetAsync("/Suspension").Text());
         Assert.Equal(1, TestApp.Count("SELECT COUNT(*) FROM assessorsuspensions WHERE AssessorId = @A AND SuspensionReason = 7 AND DateSuspended = '2024-05-01'", ("@A", assessor)));
         Assert.Equal("AirCon,DEC", TestApp.Scalar("SELECT GROUP_CONCAT(StrandType ORDER BY StrandType) FROM assessorstrands WHERE AssessorID = @A AND Active = 1", ("@A", assessor)));
+        Assert.Contains("<td>2024-05-01</td><td>Financial</td>", await client.GetAsync($"/Assessor/Edit/{assessor}").Text());
         Assert.Equal("0,1,0,0,0,1", TestApp.Scalar("SELECT CONCAT_WS(',', SAP, Pub, NOS3, NOS4, NOS5, AC3) FROM assessorqualification WHERE AssessorId = @A", ("@A", assessor)));
     }
 

@@ -18,7 +18,7 @@ public class RegisterTests(TestApp app)
 
     /// <summary>
     /// Sends an assessor born 1980-03-07, with a blank own postcode, of a company at AB1 2CD, as
-    /// the assessor screens would: SAP Registered, or only NOS4.
+    /// the assessor screens would: SAP Registered with NOS3 to NOS5 at three statuses, or only NOS4.
     /// </summary>
     private Assessor Send(bool sap = true)
     {
@@ -27,9 +27,12 @@ public class RegisterTests(TestApp app)
         member.Person.LastName = TestApp.Unique("Lee");
         member.Person.DateOfBirth = new DateTime(1980, 3, 7);
         member.AssessorQualifications.SAP = sap;
-        member.AssessorQualifications.NOS4 = !sap;
+        member.AssessorQualifications.NOS3 = member.AssessorQualifications.NOS5 = sap;
+        member.AssessorQualifications.NOS4 = true;
         member.AssessorStatus.statusSAP = "Registered";
         member.AssessorStatus.statusLevel3 = "Registered";
+        member.AssessorStatus.statusLevel4 = "Suspended";
+        member.AssessorStatus.statusLevel5 = "Struck-Off";
         var company = new Company { Name = "Register Ltd", RegNo = "RL1" };
         company.MainAddress.Postcode = "AB1 2CD";
         new EnglandRegister(Config).NewMemberOnEnglandRegister(member, company);
@@ -61,6 +64,8 @@ public class RegisterTests(TestApp app)
         Assert.Contains($"<td>{member.Person.FirstName}</td>", page);
         Assert.Contains($"<td>{member.Person.LastName}</td>", page);
         Assert.Contains("<th>domesticSap</th><td>ACTIVE</td>", page);
+        foreach (var (nos, status) in new[] { (3, "ACTIVE"), (4, "SUSPENDED"), (5, "STRUCKOFF") })
+            Assert.Contains($"<th>nonDomesticNos{nos}</th><td>{status}</td>", page);
     }
 
     [Theory]

@@ -203,6 +203,7 @@ namespace IxveNor.Controllers
             // Load linked Person record if exists
             assessor.Person = _personDB.GetPersonByID(assessor.PersonId);
             if (assessor.Person == null) assessor.Person = new Person();
+            ViewBag.SuspensionReasons = _membersDB.GetSuspensionReasons();
 
             return View(assessor);
         }

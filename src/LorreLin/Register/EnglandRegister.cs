@@ -157,10 +157,10 @@ namespace LorreLin.Register
                 //If applicable add NOS4
                 if (Member.AssessorQualifications.NOS4)
                 {
-                    if (Member.AssessorStatus.statusLevel3.Equals("Registered")) { ThisAssessor.qualifications.nonDomesticNos4 = "ACTIVE"; }
-                    if (Member.AssessorStatus.statusLevel3.Equals("Inactive")) { ThisAssessor.qualifications.nonDomesticNos4 = "INACTIVE"; }
-                    if (Member.AssessorStatus.statusLevel3.Equals("Struck-Off")) { ThisAssessor.qualifications.nonDomesticNos4 = "STRUCKOFF"; }
-                    if (Member.AssessorStatus.statusLevel3.Equals("Suspended")) { ThisAssessor.qualifications.nonDomesticNos4 = "SUSPENDED"; }
+                    if (Member.AssessorStatus.statusLevel4.Equals("Registered")) { ThisAssessor.qualifications.nonDomesticNos4 = "ACTIVE"; }
+                    if (Member.AssessorStatus.statusLevel4.Equals("Inactive")) { ThisAssessor.qualifications.nonDomesticNos4 = "INACTIVE"; }
+                    if (Member.AssessorStatus.statusLevel4.Equals("Struck-Off")) { ThisAssessor.qualifications.nonDomesticNos4 = "STRUCKOFF"; }
+                    if (Member.AssessorStatus.statusLevel4.Equals("Suspended")) { ThisAssessor.qualifications.nonDomesticNos4 = "SUSPENDED"; }
                 }
                 else
                 {
@@ -170,10 +170,10 @@ namespace LorreLin.Register
                 //If applicable add NOS5
                 if (Member.AssessorQualifications.NOS5)
                 {
-                    if (Member.AssessorStatus.statusLevel3.Equals("Registered")) { ThisAssessor.qualifications.nonDomesticNos5 = "ACTIVE"; }
-                    if (Member.AssessorStatus.statusLevel3.Equals("Inactive")) { ThisAssessor.qualifications.nonDomesticNos5 = "INACTIVE"; }
-                    if (Member.AssessorStatus.statusLevel3.Equals("Struck-Off")) { ThisAssessor.qualifications.nonDomesticNos5 = "STRUCKOFF"; }
-                    if (Member.AssessorStatus.statusLevel3.Equals("Suspended")) { ThisAssessor.qualifications.nonDomesticNos5 = "SUSPENDED"; }
+                    if (Member.AssessorStatus.statusLevel5.Equals("Registered")) { ThisAssessor.qualifications.nonDomesticNos5 = "ACTIVE"; }
+                    if (Member.AssessorStatus.statusLevel5.Equals("Inactive")) { ThisAssessor.qualifications.nonDomesticNos5 = "INACTIVE"; }
+                    if (Member.AssessorStatus.statusLevel5.Equals("Struck-Off")) { ThisAssessor.qualifications.nonDomesticNos5 = "STRUCKOFF"; }
+                    if (Member.AssessorStatus.statusLevel5.Equals("Suspended")) { ThisAssessor.qualifications.nonDomesticNos5 = "SUSPENDED"; }
                 }
                 else
                 {
