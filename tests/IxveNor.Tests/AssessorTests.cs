@@ -128,6 +128,26 @@ public class AssessorTests(TestApp app)
     }
 
     [Fact]
+    public async Task SavedAssessorIsSentToTheRegisterOnCreateAndEdit()
+    {
+        var client = await app.SignedInClient();
+        var fields = Minimal(("Person.FirstName", "Jana"), ("Person.DateOfBirth", "1981-04-02"), ("MemberAddess.Postcode", "LS1 4AB"),
+            ("AssessorQualifications.SAP", "true"), ("AssessorStatus.statusSAP", "Registered"));
+        int id = await Create(client, fields);
+        Task<string> LookUp() => client.PostForm("/Register/SearchSingle", ("assessorNo", fields["AssessorNo"])).Text();
+
+        string page = await LookUp();
+        Assert.Contains("<td>Jana</td>", page);
+        Assert.Contains("<td>1981-04-02</td>", page);
+        Assert.Contains("<th>domesticSap</th><td>ACTIVE</td>", page);
+
+        fields["AssessorId"] = id.ToString();
+        fields["AssessorStatus.statusSAP"] = "Suspended";
+        Assert.Equal(HttpStatusCode.Redirect, (await client.PostAsync($"/Assessor/Edit/{id}", Form(fields))).StatusCode);
+        Assert.Contains("<th>domesticSap</th><td>SUSPENDED</td>", await LookUp());
+    }
+
+    [Fact]
     public async Task AddNoteListsTheNoteAndRefusesAnEmptyTitle()
     {
         var client = await app.SignedInClient();

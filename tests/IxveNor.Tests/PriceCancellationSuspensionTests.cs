@@ -69,6 +69,21 @@ public class PriceCancellationSuspensionTests(TestApp app)
     }
 
     [Fact]
+    public async Task CancellingALodgementTheRegisterRefusesShowsItsAnswerAndRecordsNothing()
+    {
+        int id = Id("INSERT INTO lodgements (RRN, UPRN, Country) VALUES ('', 'U2', 'England')");
+        int before = TestApp.Count("SELECT COUNT(*) FROM cancellations");
+        var client = await app.SignedInClient();
+
+        string page = await client.PostForm("/Cancellation/Create", ("lodgementID", $"{id}"), ("uprn", "U2"), ("country", "England"),
+            ("rrn", ""), ("eaCertificateNo", "EA-8"), ("reason", "Lodged in error")).Text();
+
+        Assert.Contains("<p class=\"error\">Error processing cancellation: ", page);
+        Assert.Equal(before, TestApp.Count("SELECT COUNT(*) FROM cancellations"));
+        Assert.Equal(0, TestApp.Count("SELECT COUNT(*) FROM lodgements WHERE LodgementID = @I AND LodgementStatus = 99", ("@I", id)));
+    }
+
+    [Fact]
     public async Task SuspendingSapAndCommercialDeactivatesThoseStrandsAndFlagsOnly()
     {
         string number = TestApp.Unique("S");

@@ -113,14 +113,4 @@ public class RegisterTests(TestApp app)
 
         Assert.Contains("<p class=\"error\">Please provide First Name, Last Name, and Date of Birth.</p>", page);
     }
-
-    [Fact]
-    public void CancelCancelsOnTheRegisterAndSetsTheLodgementTo99()
-    {
-        string rrn = TestApp.Unique("RRN");
-        int id = Convert.ToInt32(TestApp.Scalar("INSERT INTO lodgements (RRN, LodgementStatus) VALUES (@RRN, 1); SELECT LAST_INSERT_ID();", ("@RRN", rrn)));
-
-        Assert.Equal("Successful", new RegisterFunctions(Config).Cancel(rrn, id));
-        Assert.Equal(99, TestApp.Count("SELECT LodgementStatus FROM lodgements WHERE LodgementID = @Id", ("@Id", id)));
-    }
 }

@@ -9,6 +9,8 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using IxveNor.Models;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Configuration;
+using LorreLin.Register;
 
 namespace IxveNor.Controllers
 {
@@ -18,12 +20,14 @@ namespace IxveNor.Controllers
         private readonly MembersDB _membersDB;
         private readonly CompanyDB _companyDB;
         private readonly MemberPersonDB _personDB;
+        private readonly IConfiguration _configuration;
 
-        public AssessorController(MembersDB membersDB, CompanyDB companyDB, MemberPersonDB personDB)
+        public AssessorController(MembersDB membersDB, CompanyDB companyDB, MemberPersonDB personDB, IConfiguration configuration)
         {
             _membersDB = membersDB;
             _companyDB = companyDB;
             _personDB = personDB;
+            _configuration = configuration;
         }
 
         public IActionResult Index(string firstName, string lastName, DateTime? dob, string assessorNo)
@@ -171,6 +175,7 @@ namespace IxveNor.Controllers
                     }
                 }
 
+                SendToRegister(assessor.AssessorId);
                 return RedirectToAction("Index");
             }
 
@@ -262,6 +267,7 @@ namespace IxveNor.Controllers
                     if (assessor.MemberAddess != null) assessor.Person.Address = assessor.MemberAddess;
                     _personDB.EditPerson(assessor.Person);
                 }
+                SendToRegister(assessor.AssessorId);
                 return RedirectToAction("Index");
             }
 
@@ -280,6 +286,13 @@ namespace IxveNor.Controllers
                 await file.CopyToAsync(stream);
             }
             return filename;
+        }
+
+        private void SendToRegister(int assessorId)
+        {
+            var member = _membersDB.GetAssessorByID(assessorId);
+            member.Person = _personDB.GetPersonByID(member.PersonId) ?? new Person();
+            new EnglandRegister(_configuration).NewMemberOnEnglandRegister(member, _companyDB.GetCompanyByID(member.CompanyId));
         }
 
         [HttpPost]

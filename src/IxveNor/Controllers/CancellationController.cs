@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using IxveNor.DB;
 using System;
+using Microsoft.Extensions.Configuration;
 
 namespace IxveNor.Controllers
 {
@@ -9,10 +10,12 @@ namespace IxveNor.Controllers
     public class CancellationController : Controller
     {
         private readonly MembersDB _membersDB;
+        private readonly IConfiguration _configuration;
 
-        public CancellationController(MembersDB membersDB)
+        public CancellationController(MembersDB membersDB, IConfiguration configuration)
         {
             _membersDB = membersDB;
+            _configuration = configuration;
         }
 
         public IActionResult Index()
@@ -52,8 +55,9 @@ namespace IxveNor.Controllers
             try
             {
                 var userName = User.Identity.Name; // username from cookie auth
+                string answer = new RegisterFunctions(_configuration).Cancel(rrn, lodgementID);
+                if (answer != "Successful") throw new Exception(answer);
                 _membersDB.InsertCancelRecord(lodgementID, uprn, country, rrn, DateTime.Now, eaCertificateNo, reason, userName);
-                _membersDB.UpdateLodgementStatus(lodgementID);
                 return RedirectToAction("Index");
             }
             catch (Exception ex)
