@@ -108,8 +108,8 @@ public class RegisterFunctions
     }
 
     /// <summary>
-    /// Sends the serialized assessor as a PUT body. The returned string is always empty; the
-    /// response or error text only goes to Result.ResultData.
+    /// Sends the serialized assessor as a PUT body. Returns the register's response, or the error
+    /// text when the request fails.
     /// </summary>
     public string ManageAssessor(EPBAssessor AssessorDetails, string AssessorNo)
     {
@@ -150,6 +150,7 @@ public class RegisterFunctions
             Result.ResultData = Ex.Message;
         }
 
+        output = Result.ResultData;
         return output;
 
     }

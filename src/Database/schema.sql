@@ -70,8 +70,6 @@ CREATE TABLE assessor (
     DateJoined DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
     ZalrevioInsurance TINYINT(1) NOT NULL DEFAULT 0,
     PersonalAddressOnRegister TINYINT(1) NOT NULL DEFAULT 0,
-    -- GetAssessorByPersonID reads PersonalAddressOnRegister under this name.
-    EPCPersonalAddress TINYINT(1) AS (PersonalAddressOnRegister) VIRTUAL,
     KEY (PersonID),
     KEY (AssessorNumber)
 );
@@ -80,9 +78,6 @@ CREATE TABLE assessorsalt (
     AssessorID INT PRIMARY KEY,
     Saltvalue VARCHAR(255) NOT NULL DEFAULT ''
 );
-
--- GetAssessorSalt reads the assessor's salt under this name.
-CREATE VIEW loginsalt AS SELECT AssessorID, Saltvalue FROM assessorsalt;
 
 CREATE TABLE assessorstatus (
     AssessorID INT PRIMARY KEY,

@@ -1,5 +1,6 @@
 using System.Net;
 using System.Text.RegularExpressions;
+using IxveNor.Helper;
 using Xunit;
 
 namespace IxveNor.Tests;
@@ -16,7 +17,8 @@ public class AssessorTests(TestApp app)
         fields["NotesList[0].Title"] = "Joined";
         fields["NotesList[0].Details"] = "Application received";
 
-        int id = await Create(client, fields, ("a.txt", "agreement"), ("b.pdf", "photo"));
+        (string, string)[] files = [("a.txt", TestApp.Unique("agreement")), ("b.pdf", TestApp.Unique("photo"))];
+        int id = await Create(client, fields, files);
 
         string lastName = fields["Person.LastName"], number = fields["AssessorNo"];
         foreach (var search in new[] { "lastName=" + lastName[2..], "assessorNo=" + number })
@@ -29,8 +31,9 @@ public class AssessorTests(TestApp app)
         foreach (var (name, value) in fields.Where(f => f.Key is not ("AssessorNo" or "Password") && !f.Key.StartsWith("NotesList")))
             Assert.Equal((name, value), (name, Shown(page, name)));
         Assert.Contains("<td>Joined</td><td>Application received</td>", page);
-        foreach (var file in new[] { "a.txt", "b.pdf" })
-            Assert.True(File.Exists(Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "documents", id.ToString(), file)));
+        foreach (var (file, text) in files)
+            Assert.Equal(text, File.ReadAllText(Path.Combine(Directory.GetCurrentDirectory(), "documents", id.ToString(), file)));
+        AssertPasswordIs(id, "Secret1");
     }
 
     [Fact]
@@ -64,16 +67,18 @@ public class AssessorTests(TestApp app)
     {
         var client = await app.SignedInClient();
         var (personId, lastName) = NewPerson();
+        TestApp.Scalar("INSERT INTO assessor (AssessorID, AssessorNumber, UserName) VALUES (@P, @N, @N)", ("@P", personId), ("@N", TestApp.Unique("other")));
         Assert.Contains($"href=\"/Assessor/Create?personId={personId}\"", await client.GetAsync("/Assessor?lastName=" + lastName).Text());
-        var toCreate = await client.GetAsync($"/Assessor/Edit/{personId}");
+        var toCreate = await client.GetAsync($"/Assessor/Edit?personId={personId}");
         Assert.Equal($"/Assessor/Create?personId={personId}", toCreate.Headers.Location?.OriginalString);
 
-        var fields = Minimal(("PersonId", personId.ToString()), ("Person.LastName", lastName));
+        var fields = Minimal(("PersonId", personId.ToString()), ("Person.LastName", lastName), ("ZalrevioInsurance", "true"));
         int id = await Create(client, fields);
 
-        string page = await client.GetAsync($"/Assessor/Edit/{personId}").Text();
+        string page = await client.GetAsync($"/Assessor/Edit?personId={personId}").Text();
         Assert.Contains($"<h1>Assessor {fields["AssessorNo"]}</h1>", page);
         Assert.Equal(id.ToString(), Shown(page, "AssessorId"));
+        Assert.Equal("true", Shown(page, "ZalrevioInsurance"));
     }
 
     [Theory]
@@ -107,7 +112,8 @@ public class AssessorTests(TestApp app)
     {
         var client = await app.SignedInClient();
         var fields = FullForm(TestApp.Unique("user"), NewCompany());
-        int id = await Create(client, fields);
+        string[] contents = [TestApp.Unique("first"), TestApp.Unique("second")];
+        int id = await Create(client, fields, ("c.txt", contents[0]));
         fields["AssessorId"] = id.ToString();
         fields["PersonId"] = TestApp.Count("SELECT PersonID FROM assessor WHERE AssessorID = @A", ("@A", id)).ToString();
         foreach (var (i, type) in new[] { (1, "DEC"), (2, "SAP") })
@@ -118,13 +124,23 @@ public class AssessorTests(TestApp app)
         fields["ComInsurance.Insurer"] = "Zurich";
         fields["NewPassword"] = "NewSecret2";
 
-        var response = await client.PostAsync($"/Assessor/Edit/{id}", Form(fields));
+        var response = await client.PostAsync($"/Assessor/Edit/{id}", Form(fields, ("c.txt", contents[1])));
         Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
 
         string page = await client.GetAsync($"/Assessor/Edit/{id}").Text();
         foreach (var name in new[] { "Email", "Strands[0].IsSelected", "Strands[1].IsSelected", "Strands[2].IsSelected", "ComInsurance.Insurer" })
             Assert.Equal((name, fields[name]), (name, Shown(page, name)));
-        Assert.Contains("<span id=\"current-password\">NewSecret2</span>", page);
+        Assert.DoesNotContain("NewSecret2", page);
+        AssertPasswordIs(id, "NewSecret2");
+        var documents = Directory.GetFiles(Path.Combine(Directory.GetCurrentDirectory(), "documents", id.ToString()));
+        Assert.Subset(documents.Select(File.ReadAllText).ToHashSet(), contents.ToHashSet());
+    }
+
+    /// <summary>The stored password is the salted hash of password, with the assessor's stored salt.</summary>
+    private static void AssertPasswordIs(int id, string password)
+    {
+        string salt = (string)TestApp.Scalar("SELECT Saltvalue FROM assessorsalt WHERE AssessorID = @A", ("@A", id));
+        Assert.Equal(Helpers.EncodePassword(password, salt), TestApp.Scalar("SELECT Password FROM assessor WHERE AssessorID = @A", ("@A", id)));
     }
 
     [Fact]

@@ -1,3 +1,5 @@
+using IxveNor.DB;
+using Microsoft.Extensions.Configuration;
 using Xunit;
 
 namespace IxveNor.Tests;
@@ -29,6 +31,14 @@ public class PriceCancellationSuspensionTests(TestApp app)
         await client.PostForm("/Price/Update", ("companyID", $"{first}"), ("strandType", "SAP"), ("rate", "12.25"));
         Assert.Contains(RateInput(first, "SAP", "12.25"), await client.GetAsync("/Price").Text());
         Assert.Equal(1, TestApp.Count("SELECT COUNT(*) FROM price WHERE CompanyID = @C AND StrandType = 'SAP'", ("@C", first)));
+    }
+
+    [Fact]
+    public void LoadingPricesFromAnUnreachableDatabaseFailsInsteadOfShowingNoCompanies()
+    {
+        var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+            { ["ConnectionStrings:ZalrevioLive"] = "Server=127.0.0.1;Port=1;Uid=none;Connect Timeout=2" }).Build();
+        Assert.ThrowsAny<Exception>(() => new PriceDB(config).GetAllPricing());
     }
 
     [Fact]

@@ -2,6 +2,7 @@ using IxveNor.Classes;
 using LorreLin.Register;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -54,6 +55,14 @@ public class RegisterTests(TestApp app)
     }
 
     [Fact]
+    public void ManageAssessorAnswersWithTheRegistersReply()
+    {
+        string number = TestApp.Unique("MA");
+        string answer = new RegisterFunctions(Config).ManageAssessor(new EPBAssessor { firstName = "Max", dateOfBirth = "1980-03-07" }, number);
+        Assert.Equal(number, (string)JObject.Parse(answer)["data"]["schemeAssessorId"]);
+    }
+
+    [Fact]
     public async Task SingleShowsTheAssessorsNamesAndQualifications()
     {
         var member = Send();
@@ -90,6 +99,9 @@ public class RegisterTests(TestApp app)
         string page = await client.PostForm("/Register/SearchAll").Text();
 
         Assert.Contains($"<td>{member.AssessorNo}</td><td>{member.Person.FirstName}</td>", page);
+        var heads = Regex.Matches(Regex.Match(page, "<table id=\"all-results\">[\\s\\S]*?</tr>").Value, "<th>(.*?)</th>").Select(m => m.Groups[1].Value).ToList();
+        var cells = Regex.Matches(Regex.Match(page, $"<td>{member.AssessorNo}</td>[\\s\\S]*?</tr>").Value, "<td>(.*?)</td>").Select(m => m.Groups[1].Value).ToList();
+        Assert.Equal("INACTIVE", cells[heads.IndexOf("domesticRdSap")]);
     }
 
     [Fact]

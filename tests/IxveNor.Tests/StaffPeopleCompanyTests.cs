@@ -39,6 +39,12 @@ public class StaffPeopleCompanyTests(TestApp app)
         Assert.Contains($"<td>{a}</td>\n            <td>Yes</td>\n            <td>ViewRecords</td>", list);
         Assert.Contains($"<td>{b}</td>\n            <td>Yes</td>\n            <td>Admin</td>", list);
         Assert.True(await SignsIn(b, "pw-b"));
+
+        var viewer = await app.SignedInClient(a, "pw-a");
+        string c = TestApp.Unique("sc");
+        var refused = await viewer.PostForm("/Employee/Create", [.. Employee(c, "Cy", "1"), ("Password", "pw-c")]);
+        Assert.StartsWith("https://localhost/Account/AccessDenied", refused.Headers.Location?.ToString());
+        Assert.Equal(0, TestApp.Count("SELECT COUNT(*) FROM employee WHERE UserName = @U", ("@U", c)));
     }
 
     [Fact]

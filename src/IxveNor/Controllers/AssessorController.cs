@@ -126,7 +126,8 @@ namespace IxveNor.Controllers
             }
 
             // Set Documents info (manual toggle)
-            assessor.Password = IxveNor.Helper.Secure.Encrypt(assessor.Password, "PASS_PHRASE_PLACEHOLDER", "SALT_VALUE_PLACEHOLDER", "SHA1", 5, "INIT_VECTOR_16CH", 256);
+            assessor.Saltvalue = Helpers.GenerateSalt(16);
+            assessor.Password = Helpers.EncodePassword(assessor.Password, assessor.Saltvalue);
             assessor.Documents = new AssessorDocuments
             {
                 AgreementForm = HasAgreement,
@@ -142,7 +143,7 @@ namespace IxveNor.Controllers
             {
                 if (assessor.AssessorId > 0)
                 {
-                    string uploadPath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "documents", assessor.AssessorId.ToString());
+                    string uploadPath = Path.Combine(Directory.GetCurrentDirectory(), "documents", assessor.AssessorId.ToString());
                     if (!Directory.Exists(uploadPath))
                         Directory.CreateDirectory(uploadPath);
 
@@ -184,25 +185,21 @@ namespace IxveNor.Controllers
             return View(assessor);
         }
         [HttpGet]
-        public IActionResult Edit(int id)
+        public IActionResult Edit(int id, int? personId)
         {
-            var assessor = _membersDB.GetAssessorByID(id) ?? _membersDB.GetAssessorByPersonID(id);
+            var assessor = personId.HasValue ? _membersDB.GetAssessorByPersonID(personId.Value) : _membersDB.GetAssessorByID(id);
             if (assessor == null)
             {
-                var person = _personDB.GetPersonByID(id);
+                var person = _personDB.GetPersonByID(personId ?? 0);
                 if (person != null)
                 {
-                    return RedirectToAction("Create", new { personId = id });
+                    return RedirectToAction("Create", new { personId });
                 }
                 return NotFound();
             }
             
-            if (!string.IsNullOrEmpty(assessor.Password))
-            {
-                try {
-                    assessor.Password = IxveNor.Helper.Secure.Decrypt(assessor.Password, "PASS_PHRASE_PLACEHOLDER", "SALT_VALUE_PLACEHOLDER", "SHA1", 5, "INIT_VECTOR_16CH", 256);
-                } catch {}
-            }
+            // The stored password is a one-way hash and is not sent to the page.
+            assessor.Password = string.Empty;
             ViewBag.Companies = _companyDB.GetAllCompanies();
             
             // Load linked Person record if exists
@@ -218,7 +215,9 @@ namespace IxveNor.Controllers
         {
             if (!string.IsNullOrEmpty(NewPassword))
             {
-                assessor.Password = Secure.Encrypt(NewPassword, "PASS_PHRASE_PLACEHOLDER", "SALT_VALUE_PLACEHOLDER", "SHA1", 5, "INIT_VECTOR_16CH", 256);
+                assessor.Saltvalue = Helpers.GenerateSalt(16);
+                _membersDB.UpdateAssessorSalt(assessor.AssessorId, assessor.Saltvalue);
+                assessor.Password = Helpers.EncodePassword(NewPassword, assessor.Saltvalue);
             }
             else
             {
@@ -237,7 +236,7 @@ namespace IxveNor.Controllers
             assessor.Documents.Passport_DrivingLicense = HasPassport;
 
             // Save uploaded documents
-            string uploadDir = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "documents", assessor.AssessorId.ToString());
+            string uploadDir = Path.Combine(Directory.GetCurrentDirectory(), "documents", assessor.AssessorId.ToString());
             if (!Directory.Exists(uploadDir))
                 Directory.CreateDirectory(uploadDir);
 
@@ -247,11 +246,7 @@ namespace IxveNor.Controllers
                 {
                     if (f.Length > 0)
                     {
-                        string filePath = Path.Combine(uploadDir, Path.GetFileName(f.FileName));
-                        using (var stream = new FileStream(filePath, FileMode.Create))
-                        {
-                            await f.CopyToAsync(stream);
-                        }
+                        await SaveFile(f, uploadDir, Path.GetFileNameWithoutExtension(f.FileName));
                     }
                 }
             }

@@ -6,7 +6,7 @@ using System;
 
 namespace IxveNor.Controllers
 {
-    [Authorize]
+    [Authorize(Roles = "Admin")]
     public class EmployeeController : Controller
     {
         private readonly EmployeesDB _employeesDB;
@@ -63,6 +63,11 @@ namespace IxveNor.Controllers
         {
             var existing = _employeesDB.GetEmployeeByID(employee.EmployeeID);
             if (existing == null) return NotFound();
+            if (!string.Equals(existing.UserName, employee.UserName, StringComparison.OrdinalIgnoreCase) && _employeesDB.CheckEmployeeUserName(employee.UserName))
+            {
+                ModelState.AddModelError("UserName", "Username already exists.");
+                return View(employee);
+            }
 
             existing.FirstName = employee.FirstName;
             existing.LastName = employee.LastName;

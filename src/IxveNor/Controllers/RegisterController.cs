@@ -110,6 +110,7 @@ namespace IxveNor.Controllers
                             if (obj["qualifications"] != null)
                             {
                                 assessor.domesticSap = obj["qualifications"]["domesticSap"]?.ToString();
+                                assessor.domesticRdSap = obj["qualifications"]["domesticRdSap"]?.ToString();
                                 assessor.nonDomesticSp3 = obj["qualifications"]["nonDomesticSp3"]?.ToString();
                                 assessor.nonDomesticCc4 = obj["qualifications"]["nonDomesticCc4"]?.ToString();
                                 assessor.nonDomesticDec = obj["qualifications"]["nonDomesticDec"]?.ToString();

@@ -130,10 +130,8 @@ namespace IxveNor.DB
                         Emp.EmployeeID = Convert.ToInt32(insertedId);
                     }
                     // The salt is written on its own connection with no shared transaction. If
-                    // this insert fails it only logs, and the method still returns true, leaving
-                    // an employee without a salt row.
-                    InsertIntoSalt(Emp);
-                    ans = true;
+                    // this insert fails the method returns false, though the employee row stays.
+                    ans = InsertIntoSalt(Emp);
                 }
                 catch (Exception ex)
                 {
@@ -174,7 +172,7 @@ namespace IxveNor.DB
                     // this method.
                     if (!string.IsNullOrEmpty(Emp.Salt))
                     {
-                        UpdateSalt(Emp);
+                        if (!UpdateSalt(Emp)) return false;
                     }
                     ans = true;
                 }
@@ -188,9 +186,9 @@ namespace IxveNor.DB
 
         /// <summary>
         /// Acts as an upsert. When no row matched the EmployeeID, a new salt row is inserted
-        /// instead.
+        /// instead. Returns whether the salt was written.
         /// </summary>
-        private void UpdateSalt(Employees Emp)
+        private bool UpdateSalt(Employees Emp)
         {
             using (MySqlConnection conn = new MySqlConnection(_connectionString))
             {
@@ -210,14 +208,16 @@ namespace IxveNor.DB
                     // schema or the connection's affected-rows setting prevents it.
                     if (rowsAffected == 0)
                     {
-                        InsertIntoSalt(Emp);
+                        return InsertIntoSalt(Emp);
                     }
+                    return true;
                 }
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex.Message);
                 }
             }
+            return false;
         }
 
         /// <summary>
@@ -294,7 +294,7 @@ namespace IxveNor.DB
         }
 
         /// <summary>
-        /// Returns whether the insert ran. Both callers ignore the result.
+        /// Returns whether the insert ran.
         /// </summary>
         private bool InsertIntoSalt(Employees Emp)
         {
@@ -350,6 +350,34 @@ namespace IxveNor.DB
                 }
             }
             return ans;
+        }
+
+        /// <summary>
+        /// The role of the account with this user name; ViewRecords when there is none or the
+        /// query fails.
+        /// </summary>
+        public RoleType GetEmployeeRole(string userName)
+        {
+            using (MySqlConnection conn = new MySqlConnection(_connectionString))
+            {
+                try
+                {
+                    string sql = "Select Role from employee where UserName = @UserName";
+
+                    MySqlCommand cmd = new MySqlCommand(sql, conn);
+                    cmd.Parameters.AddWithValue("@UserName", userName);
+
+                    conn.Open();
+                    object res = cmd.ExecuteScalar();
+                    if (res != null)
+                        return (RoleType)Convert.ToInt32(res);
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine(ex.Message);
+                }
+            }
+            return RoleType.ViewRecords;
         }
 
         public string GetEmployeeSalt(int employeeID)

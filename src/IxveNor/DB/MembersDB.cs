@@ -338,7 +338,7 @@ namespace IxveNor.DB
                 {
                     string sql = " SELECT Saltvalue " +
                                  " FROM " +
-                                 " loginsalt  L " +
+                                 " assessorsalt  L " +
                                  " Inner join Assessor A on a.AssessorID  = L.AssessorID " +
                                  "  where A.AssessorNumber  = @AssessorNO ";
                     MySqlCommand cmd = new MySqlCommand(sql, conn);
@@ -509,7 +509,8 @@ namespace IxveNor.DB
                                     City = reader["City"]?.ToString() ?? "",
                                     Postcode = reader["Postcode"]?.ToString() ?? "",
                                 },
-                                PersonalAddressOnRegister = reader["EPCPersonalAddress"] != DBNull.Value && Convert.ToBoolean(reader["EPCPersonalAddress"]),
+                                ZalrevioInsurance = reader["ZalrevioInsurance"] != DBNull.Value && Convert.ToBoolean(reader["ZalrevioInsurance"]),
+                                PersonalAddressOnRegister = reader["PersonalAddressOnRegister"] != DBNull.Value && Convert.ToBoolean(reader["PersonalAddressOnRegister"]),
                                 CertificationDate = reader["CertificateDate"] != DBNull.Value ? Convert.ToDateTime(reader["CertificateDate"]) : DateTime.Now
                             };
 

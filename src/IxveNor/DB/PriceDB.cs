@@ -53,6 +53,7 @@ namespace IxveNor.DB
                 {
 
                     Console.WriteLine(ex.Message);
+                    throw;
                 }
 
             }

@@ -29,11 +29,11 @@ namespace LorreLin.Register
         public EPBAuuthentication(string clientId, string clientSecret)
         {
             System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
-            // Credentials and the token address come from Globals.
-            this.clientId = GClass.ClientID;
-            this.clientSecret = GClass.ClientSecret;
+            // Credentials come from the arguments, the token address from Globals.
+            this.clientId = clientId;
+            this.clientSecret = clientSecret;
             // Form body with the id and secret URL-encoded, so ASCII encoding below is enough.
-            this.request = string.Format("grant_type=client_credentials&client_id={0}&client_secret={1}&scope=scheme:assessor:list", HttpUtility.UrlEncode(GClass.ClientID), HttpUtility.UrlEncode(GClass.ClientSecret));
+            this.request = string.Format("grant_type=client_credentials&client_id={0}&client_secret={1}&scope=scheme:assessor:list", HttpUtility.UrlEncode(clientId), HttpUtility.UrlEncode(clientSecret));
             this.token = this.HttpPostToken(GClass.TokenURL, this.request);
             // Scheduled only after the first token is obtained.
             this.accessTokenRenewer = new Timer(new TimerCallback(this.OnTokenExpiredCallback), this, TimeSpan.FromMinutes(RefreshTokenDuration), TimeSpan.FromMilliseconds(-1));
@@ -142,7 +142,7 @@ namespace LorreLin.Register
         }
     }
     /// <summary>
-    /// Holds the credentials and service addresses that EPBAuuthentication reads.
+    /// Holds the default credentials and the service addresses that EPBAuuthentication reads.
     /// </summary>
     public class Globals
     {
