@@ -36,7 +36,7 @@ public class PriceCancellationSuspensionTests(TestApp app)
     [Fact]
     public void LoadingPricesFromAnUnreachableDatabaseFailsInsteadOfShowingNoCompanies()
     {
-        var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
             { ["ConnectionStrings:ZalrevioLive"] = "Server=127.0.0.1;Port=1;Uid=none;Connect Timeout=2" }).Build();
         Assert.ThrowsAny<Exception>(() => new PriceDB(config).GetAllPricing());
     }
