@@ -58,7 +58,7 @@ public class RegisterTests(TestApp app)
     public void ManageAssessorAnswersWithTheRegistersReply()
     {
         string number = TestApp.Unique("MA");
-        string answer = new RegisterFunctions(Config).ManageAssessor(new EPBAssessor { firstName = "Max", dateOfBirth = "1980-03-07" }, number);
+        string answer = new RegisterFunctions(Config).ManageAssessor(new EPBAssessor { firstName = "Max", dateOfBirth = "1980-03-07", qualifications = new() }, number);
         Assert.Equal(number, (string)JObject.Parse(answer)["data"]["schemeAssessorId"]);
     }
 
