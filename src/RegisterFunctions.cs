@@ -19,7 +19,7 @@ public class RegisterFunctions
     public EPBToken ResultReg;
     private readonly IConfiguration _configuration;
     Globals Details = new Globals();
-    EPBAuuthentication Authen = new EPBAuuthentication("YOUR_CLIENT_ID", "YOUR_CLIENT_SECRET");
+    EPBAuthentication Authen = new EPBAuthentication("YOUR_CLIENT_ID", "YOUR_CLIENT_SECRET");
 
     public RegisterFunctions(IConfiguration configuration)
     {

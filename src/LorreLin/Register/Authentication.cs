@@ -13,7 +13,7 @@ namespace LorreLin.Register
     /// The constructor fetches a token synchronously, so construction throws if the first request
     /// fails.
     /// </summary>
-    public class EPBAuuthentication
+    public class EPBAuthentication
     {
         private string clientId;
         private string clientSecret;
@@ -26,7 +26,7 @@ namespace LorreLin.Register
         /// </summary>
         private const int RefreshTokenDuration = 57;
         private Globals GClass = new Globals();
-        public EPBAuuthentication(string clientId, string clientSecret)
+        public EPBAuthentication(string clientId, string clientSecret)
         {
             System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             // Credentials come from the arguments, the token address from Globals.
@@ -142,7 +142,7 @@ namespace LorreLin.Register
         }
     }
     /// <summary>
-    /// Holds the default credentials and the service addresses that EPBAuuthentication reads.
+    /// Holds the default credentials and the service addresses that EPBAuthentication reads.
     /// </summary>
     public class Globals
     {
