@@ -55,7 +55,7 @@ public class AssessorTests(TestApp app)
         Assert.Equal(personId.ToString(), Shown(form, "PersonId"));
         Assert.Equal(lastName, Shown(form, "Person.LastName"));
         Assert.Equal("1975-07-08", Shown(form, "Person.DateOfBirth"));
-        Assert.Equal("York", Shown(form, "MemberAddess.City"));
+        Assert.Equal("York", Shown(form, "MemberAddress.City"));
 
         int id = await Create(client, Minimal(("PersonId", personId.ToString()), ("Person.LastName", lastName)));
         Assert.Equal(1, TestApp.Count("SELECT COUNT(*) FROM person WHERE LastName = @L", ("@L", lastName)));
@@ -147,7 +147,7 @@ public class AssessorTests(TestApp app)
     public async Task SavedAssessorIsSentToTheRegisterOnCreateAndEdit()
     {
         var client = await app.SignedInClient();
-        var fields = Minimal(("Person.FirstName", "Jana"), ("Person.DateOfBirth", "1981-04-02"), ("MemberAddess.Postcode", "LS1 4AB"),
+        var fields = Minimal(("Person.FirstName", "Jana"), ("Person.DateOfBirth", "1981-04-02"), ("MemberAddress.Postcode", "LS1 4AB"),
             ("AssessorQualifications.SAP", "true"), ("AssessorStatus.statusSAP", "Registered"));
         int id = await Create(client, fields);
         Task<string> LookUp() => client.PostForm("/Register/SearchSingle", ("assessorNo", fields["AssessorNo"])).Text();
@@ -199,8 +199,8 @@ public class AssessorTests(TestApp app)
         {
             ["AssessorNo"] = TestApp.Unique("ZV"), ["UserName"] = user, ["Password"] = "Secret1",
             ["Person.FirstName"] = "Jane", ["Person.LastName"] = TestApp.Unique("Smith"), ["Person.DateOfBirth"] = "1980-05-06",
-            ["Email"] = "jane@example.com", ["Telephone"] = "01234 567890", ["MemberAddess.AddressLine1"] = "1 High Street",
-            ["MemberAddess.City"] = "Leeds", ["MemberAddess.Postcode"] = "LS1 1AA", ["CompanyId"] = companyId,
+            ["Email"] = "jane@example.com", ["Telephone"] = "01234 567890", ["MemberAddress.AddressLine1"] = "1 High Street",
+            ["MemberAddress.City"] = "Leeds", ["MemberAddress.Postcode"] = "LS1 1AA", ["CompanyId"] = companyId,
             ["Active"] = "true", ["CertificationDate"] = "2024-01-15", ["PersonalAddressOnRegister"] = "true",
             ["AssessorQualifications.SAP"] = "true", ["AssessorQualifications.SAPApel"] = "true",
             ["AssessorQualifications.SAPApelDate"] = "2023-11-30", ["AssessorStatus.statusSAP"] = "Registered",

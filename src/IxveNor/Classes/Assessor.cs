@@ -21,7 +21,7 @@ namespace IxveNor.Classes
         
         // Nested Objects
         public Person Person { get; set; } = new Person();
-        public Address MemberAddess { get; set; } = new Address();
+        public Address MemberAddress { get; set; } = new Address();
         public List<Strand> Strands { get; set; } = new List<Strand>();
         public AssessorDocuments Documents { get; set; } = new AssessorDocuments();
         public AssessorQualifications AssessorQualifications { get; set; } = new AssessorQualifications();
@@ -30,11 +30,6 @@ namespace IxveNor.Classes
         public Insurance DomInsurance { get; set; } = new Insurance();
         public List<AssessorNote> NotesList { get; set; } = new List<AssessorNote>();
         public List<AssessorSuspension> Suspensions { get; set; } = new List<AssessorSuspension>();
-
-        // Aliases
-        public Address MemberAddress { get => MemberAddess; set => MemberAddess = value; }
-        public AssessorQualifications Qualifications { get => AssessorQualifications; set => AssessorQualifications = value; }
-        public AssessorStatuses Status { get => AssessorStatus; set => AssessorStatus = value; }
     }
 
     public class Strand

@@ -63,7 +63,7 @@ namespace IxveNor.Controllers
                     model.Person = person;
                     model.Email = person.Email;
                     model.Telephone = person.Telephone;
-                    model.MemberAddess = person.Address;
+                    model.MemberAddress = person.Address;
                 }
             }
 
@@ -104,9 +104,9 @@ namespace IxveNor.Controllers
             if (assessor.Person == null) assessor.Person = new Person();
             assessor.Person.Email = assessor.Email;
             assessor.Person.Telephone = assessor.Telephone;
-            if (assessor.MemberAddess != null)
+            if (assessor.MemberAddress != null)
             {
-                assessor.Person.Address = assessor.MemberAddess;
+                assessor.Person.Address = assessor.MemberAddress;
             }
             
             if (assessor.PersonId > 0)
@@ -259,7 +259,7 @@ namespace IxveNor.Controllers
                     assessor.Person.PersonId = assessor.PersonId;
                     assessor.Person.Email = assessor.Email;
                     assessor.Person.Telephone = assessor.Telephone;
-                    if (assessor.MemberAddess != null) assessor.Person.Address = assessor.MemberAddess;
+                    if (assessor.MemberAddress != null) assessor.Person.Address = assessor.MemberAddress;
                     _personDB.EditPerson(assessor.Person);
                 }
                 SendToRegister(assessor.AssessorId);

@@ -413,7 +413,7 @@ namespace IxveNor.DB
                                 Email = reader["Email"]?.ToString() ?? "",
                                 Telephone = reader["Telephone"]?.ToString() ?? "",
                                 Active = reader["Active"] != DBNull.Value && Convert.ToBoolean(reader["Active"]),
-                                MemberAddess = new Address
+                                MemberAddress = new Address
                                 {
                                     AddressLine1 = reader["AddressLine1"]?.ToString() ?? "",
                                     AddressLine2 = reader["AddressLine2"]?.ToString() ?? "",
@@ -501,7 +501,7 @@ namespace IxveNor.DB
                                 Email = reader["Email"]?.ToString() ?? "",
                                 Telephone = reader["Telephone"]?.ToString() ?? "",
                                 Active = reader["Active"] != DBNull.Value && Convert.ToBoolean(reader["Active"]),
-                                MemberAddess = new Address
+                                MemberAddress = new Address
                                 {
                                     AddressLine1 = reader["AddressLine1"]?.ToString() ?? "",
                                     AddressLine2 = reader["AddressLine2"]?.ToString() ?? "",
@@ -790,7 +790,7 @@ namespace IxveNor.DB
         /// <summary>
         /// All seven writes run in one transaction, so either every table changes or none does. It
         /// returns true only after the commit. Any exception, including one from a null
-        /// MemberAddess, AssessorStatus, AssessorQualifications, Documents, Strands or insurance
+        /// MemberAddress, AssessorStatus, AssessorQualifications, Documents, Strands or insurance
         /// object, rolls everything back and returns false.
         /// </summary>
         public bool EditAssessor(Classes.Assessor a)
@@ -820,11 +820,11 @@ namespace IxveNor.DB
                             cmd.Parameters.AddWithValue("@T", a.Telephone);
                             cmd.Parameters.AddWithValue("@CID", a.CompanyId);
                             cmd.Parameters.AddWithValue("@A", a.Active ? 1 : 0);
-                            cmd.Parameters.AddWithValue("@A1", a.MemberAddess.AddressLine1 ?? "");
-                            cmd.Parameters.AddWithValue("@A2", a.MemberAddess.AddressLine2 ?? "");
-                            cmd.Parameters.AddWithValue("@A3", a.MemberAddess.AddressLine3 ?? "");
-                            cmd.Parameters.AddWithValue("@City", a.MemberAddess.City ?? "");
-                            cmd.Parameters.AddWithValue("@PC", a.MemberAddess.Postcode ?? "");
+                            cmd.Parameters.AddWithValue("@A1", a.MemberAddress.AddressLine1 ?? "");
+                            cmd.Parameters.AddWithValue("@A2", a.MemberAddress.AddressLine2 ?? "");
+                            cmd.Parameters.AddWithValue("@A3", a.MemberAddress.AddressLine3 ?? "");
+                            cmd.Parameters.AddWithValue("@City", a.MemberAddress.City ?? "");
+                            cmd.Parameters.AddWithValue("@PC", a.MemberAddress.Postcode ?? "");
                             // The Password column is overwritten with whatever the object holds,
                             // and a null password becomes an empty string. Callers therefore have
                             // to load the existing value before saving.
@@ -1072,11 +1072,11 @@ namespace IxveNor.DB
                             cmd.Parameters.AddWithValue("@PID", a.PersonId);
                             cmd.Parameters.AddWithValue("@E", a.Email);
                             cmd.Parameters.AddWithValue("@T", a.Telephone);
-                            cmd.Parameters.AddWithValue("@A1", a.MemberAddess.AddressLine1 ?? "");
-                            cmd.Parameters.AddWithValue("@A2", a.MemberAddess.AddressLine2 ?? "");
-                            cmd.Parameters.AddWithValue("@A3", a.MemberAddess.AddressLine3 ?? "");
-                            cmd.Parameters.AddWithValue("@City", a.MemberAddess.City ?? "");
-                            cmd.Parameters.AddWithValue("@PC", a.MemberAddess.Postcode ?? "");
+                            cmd.Parameters.AddWithValue("@A1", a.MemberAddress.AddressLine1 ?? "");
+                            cmd.Parameters.AddWithValue("@A2", a.MemberAddress.AddressLine2 ?? "");
+                            cmd.Parameters.AddWithValue("@A3", a.MemberAddress.AddressLine3 ?? "");
+                            cmd.Parameters.AddWithValue("@City", a.MemberAddress.City ?? "");
+                            cmd.Parameters.AddWithValue("@PC", a.MemberAddress.Postcode ?? "");
                             cmd.Parameters.AddWithValue("@CID", a.CompanyId);
                             cmd.Parameters.AddWithValue("@Active", a.Active ? 1 : 0);
                             cmd.Parameters.AddWithValue("@Date", a.CertificationDate);

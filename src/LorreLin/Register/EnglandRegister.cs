@@ -29,7 +29,7 @@ namespace LorreLin.Register
         {
             //Set values for new EPB Assessor
             EPBAssessor ThisAssessor = new EPBAssessor();
-            // Person, MemberAddess, AssessorQualifications and AssessorStatus are dereferenced
+            // Person, MemberAddress, AssessorQualifications and AssessorStatus are dereferenced
             // without checks, so they must not be null.
             ThisAssessor.firstName = Member.Person.FirstName;
             ThisAssessor.lastName = Member.Person.LastName;
@@ -39,7 +39,7 @@ namespace LorreLin.Register
             ThisAssessor.middleNames = "";
 
             //If there is no postcode set. get that of the comapny its linked too
-            if (String.IsNullOrWhiteSpace(Member.MemberAddess.Postcode))
+            if (String.IsNullOrWhiteSpace(Member.MemberAddress.Postcode))
             {
                 // The company postcode is used only when the assessor's own postcode is blank, a
                 // company is given, and the personal address is not shown on the register.
@@ -57,7 +57,7 @@ namespace LorreLin.Register
             {
                 // A non-blank personal postcode is always sent, whatever PersonalAddressOnRegister
                 // says.
-                ThisAssessor.searchResultsComparisonPostcode = Member.MemberAddess.Postcode;
+                ThisAssessor.searchResultsComparisonPostcode = Member.MemberAddress.Postcode;
             }
 
             //Contact details
