@@ -39,7 +39,7 @@ namespace IxveNor.Classes
         public string statusLevel4 { get; set; } = string.Empty;
         public string statusLevel5 { get; set; } = string.Empty;
         public string statusDEC { get; set; } = string.Empty;
-        public string statussSP3 { get; set; } = string.Empty;
+        public string statusSP3 { get; set; } = string.Empty;
         public string statusAC4 { get; set; } = string.Empty;
     }
 

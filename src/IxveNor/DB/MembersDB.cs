@@ -645,7 +645,7 @@ namespace IxveNor.DB
                             statusLevel4 = reader["Level4"]?.ToString() ?? "",
                             statusLevel5 = reader["Level5"]?.ToString() ?? "",
                             statusDEC = reader["pub"]?.ToString() ?? "",
-                            statussSP3 = reader["SP3"]?.ToString() ?? "",
+                            statusSP3 = reader["SP3"]?.ToString() ?? "",
                             statusAC4 = reader["AC4"]?.ToString() ?? ""
                         };
                     }
@@ -847,7 +847,7 @@ namespace IxveNor.DB
                             statusCmd.Parameters.AddWithValue("@L4", a.AssessorStatus.statusLevel4);
                             statusCmd.Parameters.AddWithValue("@L5", a.AssessorStatus.statusLevel5);
                             statusCmd.Parameters.AddWithValue("@DEC", a.AssessorStatus.statusDEC);
-                            statusCmd.Parameters.AddWithValue("@SP3", a.AssessorStatus.statussSP3);
+                            statusCmd.Parameters.AddWithValue("@SP3", a.AssessorStatus.statusSP3);
                             statusCmd.Parameters.AddWithValue("@AC4", a.AssessorStatus.statusAC4);
                             statusCmd.Parameters.AddWithValue("@ID", a.AssessorId);
                             statusCmd.ExecuteNonQuery();
@@ -1106,7 +1106,7 @@ namespace IxveNor.DB
                             cmdStatus.Parameters.AddWithValue("@L4", a.AssessorStatus.statusLevel4 ?? "");
                             cmdStatus.Parameters.AddWithValue("@L5", a.AssessorStatus.statusLevel5 ?? "");
                             cmdStatus.Parameters.AddWithValue("@DEC", a.AssessorStatus.statusDEC ?? "");
-                            cmdStatus.Parameters.AddWithValue("@SP3", a.AssessorStatus.statussSP3 ?? "");
+                            cmdStatus.Parameters.AddWithValue("@SP3", a.AssessorStatus.statusSP3 ?? "");
                             cmdStatus.Parameters.AddWithValue("@AC4", a.AssessorStatus.statusAC4 ?? "");
                             cmdStatus.ExecuteNonQuery();
 

@@ -183,10 +183,10 @@ namespace LorreLin.Register
                 //If applicable add AC3
                 if (Member.AssessorQualifications.AC3)
                 {
-                    if (Member.AssessorStatus.statussSP3.Equals("Registered")) { ThisAssessor.qualifications.nonDomesticSp3 = "ACTIVE"; }
-                    if (Member.AssessorStatus.statussSP3.Equals("Inactive")) { ThisAssessor.qualifications.nonDomesticSp3 = "INACTIVE"; }
-                    if (Member.AssessorStatus.statussSP3.Equals("Struck-Off")) { ThisAssessor.qualifications.nonDomesticSp3 = "STRUCKOFF"; }
-                    if (Member.AssessorStatus.statussSP3.Equals("Suspended")) { ThisAssessor.qualifications.nonDomesticSp3 = "SUSPENDED"; }
+                    if (Member.AssessorStatus.statusSP3.Equals("Registered")) { ThisAssessor.qualifications.nonDomesticSp3 = "ACTIVE"; }
+                    if (Member.AssessorStatus.statusSP3.Equals("Inactive")) { ThisAssessor.qualifications.nonDomesticSp3 = "INACTIVE"; }
+                    if (Member.AssessorStatus.statusSP3.Equals("Struck-Off")) { ThisAssessor.qualifications.nonDomesticSp3 = "STRUCKOFF"; }
+                    if (Member.AssessorStatus.statusSP3.Equals("Suspended")) { ThisAssessor.qualifications.nonDomesticSp3 = "SUSPENDED"; }
                 }
                 else
                 {
