@@ -75,7 +75,7 @@ public class StaffPeopleCompanyTests(TestApp app)
     }
 
     private static (string, string)[] Person(string first, string dob, string line1) =>
-        [("Prefix", "Ms"), ("FirstName", first), ("MiddleName", "M"), ("LastName", "Person"), ("Sufix", ""), ("DateOfBirth", dob),
+        [("Prefix", "Ms"), ("FirstName", first), ("MiddleName", "M"), ("LastName", "Person"), ("Suffix", ""), ("DateOfBirth", dob),
          ("Email", "p@example.org"), ("Telephone", "0100"), ("Address.AddressLine1", line1), ("Address.AddressLine2", ""),
          ("Address.AddressLine3", ""), ("Address.City", "Leeds"), ("Address.Postcode", "LS1 1AA"), ("Specialisms", "SAP")];
 

@@ -9,7 +9,7 @@ namespace IxveNor.Classes
         public string LastName { get; set; } = string.Empty;
         public string MiddleName { get; set; } = string.Empty;
         public string Prefix { get; set; } = string.Empty;
-        public string Sufix { get; set; } = string.Empty;
+        public string Suffix { get; set; } = string.Empty;
         public string Email { get; set; } = string.Empty;
         public string Telephone { get; set; } = string.Empty;
         public string Specialisms { get; set; } = string.Empty;

@@ -42,7 +42,7 @@ namespace IxveNor.DB
                     cmd.Parameters.AddWithValue("@LastName", Per.LastName ?? "");
                     cmd.Parameters.AddWithValue("@MiddleName", Per.MiddleName ?? "");
                     cmd.Parameters.AddWithValue("@Prefix", Per.Prefix ?? "");
-                    cmd.Parameters.AddWithValue("@Sufix", Per.Sufix ?? "");
+                    cmd.Parameters.AddWithValue("@Sufix", Per.Suffix ?? "");
                     cmd.Parameters.AddWithValue("@Email", Per.Email ?? "");
                     cmd.Parameters.AddWithValue("@Telephone", Per.Telephone ?? "");
                     cmd.Parameters.AddWithValue("@AddressLine1", Per.Address?.AddressLine1 ?? "");
@@ -94,7 +94,7 @@ namespace IxveNor.DB
                     cmd.Parameters.AddWithValue("@LastName", Per.LastName ?? "");
                     cmd.Parameters.AddWithValue("@MiddleName", Per.MiddleName ?? "");
                     cmd.Parameters.AddWithValue("@Prefix", Per.Prefix ?? "");
-                    cmd.Parameters.AddWithValue("@Sufix", Per.Sufix ?? "");
+                    cmd.Parameters.AddWithValue("@Sufix", Per.Suffix ?? "");
                     cmd.Parameters.AddWithValue("@Email", Per.Email ?? "");
                     cmd.Parameters.AddWithValue("@Telephone", Per.Telephone ?? "");
                     cmd.Parameters.AddWithValue("@AddressLine1", Per.Address?.AddressLine1 ?? (object)DBNull.Value);
@@ -180,7 +180,7 @@ namespace IxveNor.DB
                                 LastName = reader["LastName"].ToString(),
                                 MiddleName = reader["MiddleName"].ToString(),
                                 Prefix = reader["Prefix"].ToString(),
-                                Sufix = reader["Sufix"].ToString(),
+                                Suffix = reader["Sufix"].ToString(),
                                 Email = reader["Email"].ToString(),
                                 Telephone = reader["Telephone"].ToString(),
                                 Address = new Address
