@@ -49,7 +49,7 @@ namespace IxveNor.Controllers
 
             // An empty salt is taken to mean the username does not exist, and the check stops
             // before any password comparison.
-            string salt = _employeesDB.ShowSaltByEmployeeID(username);
+            string salt = _employeesDB.GetSaltByUserName(username);
 
             if (string.IsNullOrEmpty(salt))
             {

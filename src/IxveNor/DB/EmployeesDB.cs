@@ -25,11 +25,11 @@ namespace IxveNor.DB
         }
 
         /// <summary>
-        /// Looks up the salt by user name through a join, not by ID. It returns an empty string
-        /// when the user name is unknown, when the employee has no salt row, or when the query
-        /// fails, so callers cannot tell these cases apart.
+        /// Looks up the salt by user name through a join. It returns an empty string when the user
+        /// name is unknown, when the employee has no salt row, or when the query fails, so callers
+        /// cannot tell these cases apart.
         /// </summary>
-        public string ShowSaltByEmployeeID(string Username)
+        public string GetSaltByUserName(string Username)
         {
             string result = "";
             using (MySqlConnection conn = new MySqlConnection(_connectionString)) 
