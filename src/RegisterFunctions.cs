@@ -18,7 +18,7 @@ public class RegisterFunctions
     public DateTime TimeTokenCreated;
     public EPBToken ResultReg;
     private readonly IConfiguration _configuration;
-    Globals Details = new Globals();
+    Globals globals = new Globals();
     EPBAuthentication Authen = new EPBAuthentication("YOUR_CLIENT_ID", "YOUR_CLIENT_SECRET");
 
     public RegisterFunctions(IConfiguration configuration)
@@ -37,7 +37,7 @@ public class RegisterFunctions
         EPBToken CurrentToken = Authen.GetAccessToken();
         string Text = "";
 
-        HttpWebRequest AccreditationListRequest = WebRequest.Create(Details.AssessorListURL) as HttpWebRequest;
+        HttpWebRequest AccreditationListRequest = WebRequest.Create(globals.AssessorListURL) as HttpWebRequest;
         AccreditationListRequest.Method = "GET";
         AccreditationListRequest.Headers.Add(HttpRequestHeader.Authorization, CurrentToken.token_type + " " + CurrentToken.access_token);
         AccreditationListRequest.ContentLength = 0;
@@ -77,7 +77,7 @@ public class RegisterFunctions
         RegisterFunctions.JSONResult Result = new RegisterFunctions.JSONResult();
         EPBToken CurrentToken = Authen.GetAccessToken();
 
-        string url = Details.AssessorManageURL;
+        string url = globals.AssessorManageURL;
         // The assessor number is escaped and appended to the manage URL; null becomes an empty
         // segment.
         WebRequest request = WebRequest.Create(url + Uri.EscapeDataString(AssessorNo ?? ""));
@@ -117,25 +117,25 @@ public class RegisterFunctions
         string output = "";
         RegisterFunctions.JSONResult Result = new RegisterFunctions.JSONResult();
 
-        string JSONData2 = Newtonsoft.Json.JsonConvert.SerializeObject(AssessorDetails);
+        string JSONData = Newtonsoft.Json.JsonConvert.SerializeObject(AssessorDetails);
 
-        WebRequest Lodge = WebRequest.Create(Details.AssessorManageURL + Uri.EscapeDataString(AssessorNo ?? ""));
-        Lodge.Method = "PUT";
-        byte[] WriteData = Encoding.UTF8.GetBytes(JSONData2);
+        WebRequest request = WebRequest.Create(globals.AssessorManageURL + Uri.EscapeDataString(AssessorNo ?? ""));
+        request.Method = "PUT";
+        byte[] WriteData = Encoding.UTF8.GetBytes(JSONData);
 
-        Lodge.Headers.Add("Authorization", CurrentToken.token_type + " " + CurrentToken.access_token);
+        request.Headers.Add("Authorization", CurrentToken.token_type + " " + CurrentToken.access_token);
 
         // ContentLength must match the UTF-8 byte count written next, or the request is rejected
         // when the stream closes.
-        Lodge.ContentLength = WriteData.Length;
+        request.ContentLength = WriteData.Length;
         // The body is written before the try, so a failure opening the request stream escapes to
         // the caller.
-        Stream data = Lodge.GetRequestStream();
+        Stream data = request.GetRequestStream();
         data.Write(WriteData, 0, WriteData.Length);
         data.Close();
         try
         {
-            WebResponse response = Lodge.GetResponse();
+            WebResponse response = request.GetResponse();
 
             Stream ResponseStream = response.GetResponseStream();
 
@@ -164,7 +164,7 @@ public class RegisterFunctions
     /// </summary>
     public string Cancel(string RRN, int LodgementID)
     {
-        string URL = Details.DefaultURL + "api/assessments/" + Uri.EscapeDataString(RRN ?? "") + "/status" ;
+        string URL = globals.DefaultURL + "api/assessments/" + Uri.EscapeDataString(RRN ?? "") + "/status" ;
         EPBToken CurrentToken = Authen.GetAccessToken();
         string output = "";
      
@@ -172,7 +172,7 @@ public class RegisterFunctions
 
 
         // Fixed ASCII body, so its character count equals its byte count for ContentLength.
-        string JSONResult = "{ \"status\" : \"CANCELLED\" }";
+        string JSONData = "{ \"status\" : \"CANCELLED\" }";
 
       
         // Changes a process-wide setting that affects every later request, not just this one.
@@ -186,10 +186,10 @@ public class RegisterFunctions
 
             httpWebRequest.Headers.Add("Authorization", CurrentToken.token_type + " " + CurrentToken.access_token);
             httpWebRequest.ContentType = "application/json";
-            httpWebRequest.ContentLength =   JSONResult.Length;
+            httpWebRequest.ContentLength =   JSONData.Length;
             using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
             {
-                streamWriter.Write(JSONResult);
+                streamWriter.Write(JSONData);
                 streamWriter.Flush();
                 streamWriter.Close();
             }
@@ -269,7 +269,7 @@ public class RegisterFunctions
         List<ManageSchemeAssessorClass> Result = new List<ManageSchemeAssessorClass>();
 
 
-        string URL = Details.DefaultURL + "api/assessors";
+        string URL = globals.DefaultURL + "api/assessors";
 
 
 

@@ -60,9 +60,9 @@ namespace IxveNor.Controllers
             // The stored password is compared in its encoded form, so the entered password must be
             // encoded with the same salt first.
             string encodedPassword = Helpers.EncodePassword(password, salt);
-            Employees eml = new() { UserName = username, Password = encodedPassword };
+            Employees employee = new() { UserName = username, Password = encodedPassword };
 
-            if (_employeesDB.CheckEmployee(eml))
+            if (_employeesDB.CheckEmployee(employee))
             {
                 var cookieOptions = new CookieOptions
                 {

@@ -25,7 +25,7 @@ namespace LorreLin.Register
         /// attempt, for example at 57, then 114, then 171 minutes.
         /// </summary>
         private const int RefreshTokenDuration = 57;
-        private Globals GClass = new Globals();
+        private Globals globals = new Globals();
         public EPBAuthentication(string clientId, string clientSecret)
         {
             System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
@@ -34,14 +34,14 @@ namespace LorreLin.Register
             this.clientSecret = clientSecret;
             // Form body with the id and secret URL-encoded, so ASCII encoding below is enough.
             this.request = string.Format("grant_type=client_credentials&client_id={0}&client_secret={1}&scope=scheme:assessor:list", HttpUtility.UrlEncode(clientId), HttpUtility.UrlEncode(clientSecret));
-            this.token = this.HttpPostToken(GClass.TokenURL, this.request);
+            this.token = this.HttpPostToken(globals.TokenURL, this.request);
             // Scheduled only after the first token is obtained.
             this.accessTokenRenewer = new Timer(new TimerCallback(this.OnTokenExpiredCallback), this, TimeSpan.FromMinutes(RefreshTokenDuration), TimeSpan.FromMilliseconds(-1));
         }
 
-        private EPBToken HttpPostToken(string DatamarketAccessUri, string requestDetails)
+        private EPBToken HttpPostToken(string tokenUri, string requestDetails)
         {
-            WebRequest webRequest = WebRequest.Create(DatamarketAccessUri);
+            WebRequest webRequest = WebRequest.Create(tokenUri);
             webRequest.ContentType = "application/x-www-form-urlencoded";
             webRequest.Method = "POST";
                                   
@@ -74,7 +74,7 @@ namespace LorreLin.Register
         // Refreshes the current access token.
         private void RenewAccessToken()
         {
-            EPBToken newAccessToken = HttpPostToken(GClass.TokenURL, request);
+            EPBToken newAccessToken = HttpPostToken(globals.TokenURL, request);
             // swap the new token with the old one
             // Note: the swap is thread-safe
             this.token = newAccessToken;
