@@ -32,10 +32,8 @@ public class RegisterFunctions
     /// </summary>
     public string AssessorList()
     {
-        string JSONData = "";
-        RegisterFunctions.JSONResult Result = new RegisterFunctions.JSONResult();
+        JSONResult Result = new JSONResult();
         EPBToken CurrentToken = Authen.GetAccessToken();
-        string Text = "";
 
         HttpWebRequest AccreditationListRequest = WebRequest.Create(globals.AssessorListURL) as HttpWebRequest;
         AccreditationListRequest.Method = "GET";
@@ -52,7 +50,7 @@ public class RegisterFunctions
             }
             // Parsing here makes a non-JSON body throw before output is set; a JsonReaderException
             // is not caught by the WebException handler.
-            Newtonsoft.Json.Linq.JObject Assessors = Newtonsoft.Json.Linq.JObject.Parse((Result.ResultData));
+            Newtonsoft.Json.Linq.JObject.Parse(Result.ResultData);
             output = Result.ResultData;
 
            
@@ -74,7 +72,7 @@ public class RegisterFunctions
     public string AssessorSearch(string AssessorNo)
     {
 
-        RegisterFunctions.JSONResult Result = new RegisterFunctions.JSONResult();
+        JSONResult Result = new JSONResult();
         EPBToken CurrentToken = Authen.GetAccessToken();
 
         string url = globals.AssessorManageURL;
@@ -84,8 +82,6 @@ public class RegisterFunctions
         request.Method = "GET";
         request.Headers.Add(HttpRequestHeader.Authorization, CurrentToken.token_type + " " + CurrentToken.access_token);
         request.ContentLength = 0;
-
-        string output = "";
 
         try
         {
@@ -114,8 +110,7 @@ public class RegisterFunctions
     public string ManageAssessor(EPBAssessor AssessorDetails, string AssessorNo)
     {
         EPBToken CurrentToken = Authen.GetAccessToken();
-        string output = "";
-        RegisterFunctions.JSONResult Result = new RegisterFunctions.JSONResult();
+        JSONResult Result = new JSONResult();
 
         string JSONData = Newtonsoft.Json.JsonConvert.SerializeObject(AssessorDetails);
 
@@ -150,8 +145,7 @@ public class RegisterFunctions
             Result.ResultData = Ex.Message;
         }
 
-        output = Result.ResultData;
-        return output;
+        return Result.ResultData;
 
     }
 
@@ -210,8 +204,7 @@ public class RegisterFunctions
                     // The local record is only updated after the register confirms; if this call
                     // throws, the general catch returns its message even though the remote cancel
                     // succeeded.
-                    MembersDB MembersDB = new MembersDB(_configuration);
-                      MembersDB.UpdateLodgementStatus(LodgementID);
+                    new MembersDB(_configuration).UpdateLodgementStatus(LodgementID);
 
                     output = "Successful";
                 }
@@ -238,9 +231,8 @@ public class RegisterFunctions
                     // in place of the generic message.
                     using (var streamReader = new StreamReader(ex.Response.GetResponseStream()))
                     {
-                        string err = streamReader.ReadToEnd();
+                        output = streamReader.ReadToEnd();
                         streamReader.Close();
-                        output = err;
                     }
                 }
             }
@@ -270,10 +262,6 @@ public class RegisterFunctions
 
 
         string URL = globals.DefaultURL + "api/assessors";
-
-
-
-        string JSONResult = "";
 
 
 

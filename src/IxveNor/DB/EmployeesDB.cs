@@ -270,8 +270,8 @@ namespace IxveNor.DB
                             var employee = new Employees
                             {
                                 EmployeeID = Convert.ToInt32(reader["EmployeeID"]),
-                                FirstName = (reader["FirstName"].ToString()),
-                                LastName = (reader["LastName"].ToString()),
+                                FirstName = reader["FirstName"].ToString(),
+                                LastName = reader["LastName"].ToString(),
                                 UserName = reader["UserName"].ToString(),
                                 Password = reader["Password"].ToString(),
                                 Active = Convert.ToBoolean(reader["Active"]),

@@ -39,7 +39,7 @@ namespace IxveNor.DB
                                      MAX(CASE WHEN Strandtype = 'AirCon' THEN Rate END) AS 'AirCon' 
                                      FROM company C 
                                      LEFT OUTER JOIN price P ON c.CompanyID = p.CompanyID 
-                                     GROUP BY C.CompanyID, CompanyName";;
+                                     GROUP BY C.CompanyID, CompanyName";
 
                     MySqlCommand cmd = new MySqlCommand(sql, conn);
                     conn.Open();

@@ -55,12 +55,9 @@ namespace LorreLin.Register
             // GetResponse throws on error statuses, so no token is parsed from a failed response.
             using (WebResponse webResponse = webRequest.GetResponse())
             {
-                string ResponseLocation = webResponse.Headers["Location"];
-
                 DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(EPBToken));
                 // The JSON keys must match EPBToken's property names.
-                EPBToken token = (EPBToken)serializer.ReadObject(webResponse.GetResponseStream());
-                return token;
+                return (EPBToken)serializer.ReadObject(webResponse.GetResponseStream());
             }
         }
 

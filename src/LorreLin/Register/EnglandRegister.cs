@@ -35,7 +35,7 @@ namespace LorreLin.Register
             ThisAssessor.lastName = Member.Person.LastName;
             // The date is formatted as year-month-day, for example 7 March 1980 becomes
             // 1980-03-07.
-            ThisAssessor.dateOfBirth = Member.Person.DateOfBirth.ToString("yyyy-MM-dd"); ;
+            ThisAssessor.dateOfBirth = Member.Person.DateOfBirth.ToString("yyyy-MM-dd");
             ThisAssessor.middleNames = "";
 
             //If there is no postcode set. get that of the comapny its linked too
@@ -95,7 +95,7 @@ namespace LorreLin.Register
                         ThisAssessor.companyDetails.companyAddressLine2 = CompanyDetails.MainAddress.AddressLine2;
                         ThisAssessor.companyDetails.companyAddressLine3 = CompanyDetails.MainAddress.AddressLine3;
                         ThisAssessor.companyDetails.companyTown = CompanyDetails.MainAddress.City;
-                        ThisAssessor.companyDetails.companyPostcode = CompanyDetails.MainAddress.Postcode; } catch (Exception e) { Console.Write(""); }
+                        ThisAssessor.companyDetails.companyPostcode = CompanyDetails.MainAddress.Postcode; } catch (Exception e) { }
                     }
                         ThisAssessor.companyDetails.companyWebsite = CompanyDetails.Website;
                         ThisAssessor.companyDetails.companyTelephoneNumber = CompanyDetails.Telephone;
@@ -220,9 +220,8 @@ namespace LorreLin.Register
                 catch (Exception e) { }
 
                 //Create assessor and job ref
-                RegisterFunctions RF = new RegisterFunctions(_configuration);
                 // The member's assessor number is passed alongside the built record.
-                string Status = RF.ManageAssessor(ThisAssessor, Member.AssessorNo);
+                new RegisterFunctions(_configuration).ManageAssessor(ThisAssessor, Member.AssessorNo);
             }
         }
     }
