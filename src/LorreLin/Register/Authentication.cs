@@ -21,7 +21,7 @@ namespace LorreLin.Register
         private EPBToken token;
         private Timer accessTokenRenewer;
         /// <summary>
-        /// Measured in minutes. The timer fires once (period -1) and is re-armed after each
+        /// Measured in minutes. The timer fires once (no period) and is re-armed after each
         /// attempt, for example at 57, then 114, then 171 minutes.
         /// </summary>
         private const int RefreshTokenDuration = 57;
@@ -36,7 +36,7 @@ namespace LorreLin.Register
             this.request = string.Format("grant_type=client_credentials&client_id={0}&client_secret={1}&scope=scheme:assessor:list", HttpUtility.UrlEncode(clientId), HttpUtility.UrlEncode(clientSecret));
             this.token = this.HttpPostToken(globals.TokenURL, this.request);
             // Scheduled only after the first token is obtained.
-            this.accessTokenRenewer = new Timer(new TimerCallback(this.OnTokenExpiredCallback), this, TimeSpan.FromMinutes(RefreshTokenDuration), TimeSpan.FromMilliseconds(-1));
+            this.accessTokenRenewer = new Timer(new TimerCallback(this.OnTokenExpiredCallback), this, TimeSpan.FromMinutes(RefreshTokenDuration), Timeout.InfiniteTimeSpan);
         }
 
         private EPBToken HttpPostToken(string tokenUri, string requestDetails)
@@ -94,7 +94,7 @@ namespace LorreLin.Register
                 {
                     // Runs in finally, so renewal is retried every 57 minutes even after a
                     // failure.
-                    accessTokenRenewer.Change(TimeSpan.FromMinutes(RefreshTokenDuration), TimeSpan.FromMilliseconds(-1));
+                    accessTokenRenewer.Change(TimeSpan.FromMinutes(RefreshTokenDuration), Timeout.InfiniteTimeSpan);
                 }
                 catch (Exception ex)
                 {
