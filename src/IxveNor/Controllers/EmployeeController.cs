@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using IxveNor.Classes;
 using IxveNor.DB;
+using IxveNor.Helper;
 using System;
 
 namespace IxveNor.Controllers
@@ -38,8 +39,8 @@ namespace IxveNor.Controllers
             }
 
             // Generate salt and encode password
-            employee.Salt = IxveNor.Helper.Helpers.GenerateSalt(16);
-            employee.Password = IxveNor.Helper.Helpers.EncodePassword(employee.Password, employee.Salt);
+            employee.Salt = Helpers.GenerateSalt(16);
+            employee.Password = Helpers.EncodePassword(employee.Password, employee.Salt);
 
             if (_employeesDB.AddEmployee(employee))
             {
@@ -79,9 +80,9 @@ namespace IxveNor.Controllers
             {
                 if (string.IsNullOrEmpty(existing.Salt))
                 {
-                    existing.Salt = IxveNor.Helper.Helpers.GenerateSalt(16);
+                    existing.Salt = Helpers.GenerateSalt(16);
                 }
-                existing.Password = IxveNor.Helper.Helpers.EncodePassword(NewPassword, existing.Salt);
+                existing.Password = Helpers.EncodePassword(NewPassword, existing.Salt);
             }
 
             if (_employeesDB.EditEmployee(existing))
