@@ -25,7 +25,7 @@ namespace IxveNor.Classes
         public List<Strand> Strands { get; set; } = new List<Strand>();
         public AssessorDocuments Documents { get; set; } = new AssessorDocuments();
         public AssessorQualifications AssessorQualifications { get; set; } = new AssessorQualifications();
-        public Classes.AssessorStatuses AssessorStatus { get; set; } = new Classes.AssessorStatuses();
+        public AssessorStatuses AssessorStatus { get; set; } = new AssessorStatuses();
         public Insurance ComInsurance { get; set; } = new Insurance();
         public Insurance DomInsurance { get; set; } = new Insurance();
         public List<AssessorNote> NotesList { get; set; } = new List<AssessorNote>();
